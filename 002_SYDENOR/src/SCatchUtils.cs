@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace SYDENOR
+{
+    public static class SCatchUtils
+    {
+        /// <summary>
+        /// Adds the root itself if it passes, then walks children only when recursion is on. count
+        /// limits the depth, and 0 stops before any child.
+        /// </summary>
+        public static void CatchAllChildren(Transform targetRoot, List<Transform> ret, Func<Transform, bool> filterFunc,
+             bool recursion, int count)
+        {
+            if (targetRoot == null)
+            {
+                return;
+            }
+            if (filterFunc(targetRoot))
+            {
+                ret.Add(targetRoot);
+            }
+            for (int i = 0; i < targetRoot.childCount; i++)
+            {
+                var target1 = targetRoot.GetChild(i);
+                if (recursion)
+                {
+                    if (count <= 0)
+                    {
+                        return;
+                    }
+                    CatchAllChildren(target1, ret, filterFunc, true, count - 1);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+
+namespace SF2D
+{
+    /// <summary>
+    /// Gets the action queue and per-step ticking from Locomotion2DBase.
+    /// </summary>
+    public class MovePlatform : Locomotion2DBase
+    {
+        Vector2 _prevPosition;
+
+        Vector2 _delta;
+
+        public Vector2 delta{
+            get{
+                return _delta;
+            }
+        }
+    }
+}

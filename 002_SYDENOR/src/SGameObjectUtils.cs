@@ -1,0 +1,44 @@
+using UnityEngine;
+
+namespace SYDENOR
+{
+	public static class SGameObjectUtils
+	{
+		public static Vector3 GetBoundsSize(Transform trans)
+		{
+			Bounds b = GetBounds (trans);
+			return b.size;
+		}
+
+		/// <summary>
+		/// Starts from an empty bounds at the origin, so the result always includes the origin when
+		/// it is merged with child bounds.
+		/// </summary>
+		public static Bounds GetBounds(Transform trans)
+		{
+			Bounds bounds = new Bounds ();
+			Collider col = trans.GetComponent<Collider> ();
+			if (col != null)
+			{
+				bounds = col.bounds;
+			}
+
+			Renderer renderer = trans.GetComponent<Renderer> ();
+			if (renderer != null)
+			{
+				// A Renderer's bounds replace the Collider's rather than being merged with them.
+				bounds = renderer.bounds;
+			}
+
+			for (int i = 0; i < trans.childCount; ++i)
+			{
+				var childBounds = GetBounds (trans.GetChild (i));
+				bounds.Encapsulate (childBounds);
+			}
+
+			return bounds;
+		}
+
+
+	}
+}

@@ -1,0 +1,146 @@
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine;
+using UnityEngine.Serialization;
+
+namespace SYDENOR
+{
+    /// <summary>
+    /// Scene component holding Prefabs entries by name. Its Awake runs early (order -10), so its
+    /// pools are registered and preloaded before default-order scripts look them up.
+    /// </summary>
+    [DefaultExecutionOrder(-10)]
+    public class SPool : MonoBehaviour
+    {
+        private const string TAG = "SPool";
+
+        public string _poolName;
+
+        [SerializeField]
+        private bool _debug;
+
+        public SDataList _prefabDataList;
+        public SPoolOptionTemplate _optionTemplate;
+        public List<Prefabs> _prefabOptions = new List<Prefabs>();
+
+        private Dictionary<string, Prefabs> _prefabsMap = new Dictionary<string, Prefabs>();
+
+        public bool Debug
+        {
+            get { return _debug; }
+        }
+
+        public Prefabs this[string prefabId]
+        {
+            get { return _prefabsMap[prefabId]; }
+        }
+
+        /// <summary>
+        /// This name, falling back to the GameObject name, is the key in the SPools registry.
+        /// </summary>
+        public string PoolName
+        {
+            get
+            {
+                if (string.IsNullOrEmpty(_poolName))
+                {
+                    return name;
+                }
+                return _poolName;
+            }
+        }
+        /// <summary>
+        /// Registers first, then builds the map. Disabled entries and duplicate names are skipped,
+        /// so the indexer throws KeyNotFoundException for them.
+        /// </summary>
+        private void Awake()
+        {
+            SPools.AddPool(this);
+
+            for (int i = 0; i < _prefabOptions.Count; i++)
+            {
+                Prefabs options = _prefabOptions[i];
+                if (!options.Enable)
+                {
+                    continue;
+                }
+
+                string key = options.Name;
+                if (_prefabsMap.ContainsKey(key))
+                {
+                    SLog.Error(TAG, "key exist : " + key);
+                    continue;
+                }
+
+                options.initPrefab(this);
+                _prefabsMap.Add(key, options);
+            }
+        }
+
+        /// <summary>
+        /// Stopping coroutines here ends every entry's cull and recycle loop.
+        /// </summary>
+        private void OnDestroy()
+        {
+            SPools.RemovePool(this);
+            StopAllCoroutines();
+        }
+
+        #region API
+
+        public Transform ObtainRandom()
+        {
+            int count = _prefabOptions.Count;
+            // Integer Random.Range excludes the upper bound, so any index in the list can be
+            // picked.
+            int randomIndex = Random.Range(0, count);
+            var options = _prefabOptions[randomIndex];
+            Transform trans = this[options.Name].Obtain();
+            return trans;
+        }
+
+        public int GetPrefabsCount()
+        {
+            return _prefabOptions.Count;
+        }
+
+        public Transform ObtainByIndex(int index)
+        {
+            var options = _prefabOptions[index];
+            Transform trans = this[options.Name].Obtain();
+            return trans;
+        }
+
+        public Transform Obtain(string prefab)
+        {
+            Transform trans = this[prefab].Obtain();
+            return trans;
+        }
+
+        public void Back(Transform trans, string prefab)
+        {
+            Prefabs mgr = this[prefab];
+            mgr.Back(trans);
+        }
+
+        public int Count(string prefab)
+        {
+            Prefabs mgr = this[prefab];
+            return mgr.Count;
+        }
+ 
+        public override string ToString()
+        {
+            StringBuilder sb = new StringBuilder();
+            for (int i = 0; i < _prefabOptions.Count; i++)
+            {
+                Prefabs options = _prefabOptions[i];
+                sb.Append(string.Format("[{0}] {1} \n", options.Name, options.DumpState()));
+            }
+
+            return sb.ToString();
+        }
+
+        #endregion
+    }
+}
