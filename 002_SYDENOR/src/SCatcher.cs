@@ -232,7 +232,7 @@ namespace SYDENOR
                     break;
                 case CatchType.SceneRoot:
                     List<GameObject> output = new List<GameObject>();
-                    SUtils.GetAllSceneRootNode(output);
+                    GOSearchUtils.GetAllSceneRootNode(output);
                     for (int i = 0; i < output.Count; i++)
                     {
                         SCatchUtils.CatchAllChildren(output[i].transform, ret, filterFunc, _recursion, _recursion_count);

@@ -36,7 +36,7 @@ namespace SYDENOR
             {
                 if (_instance == null)
                 {
-                    var node = SUtils.FindInSceneRootNode("DebugConsole");
+                    var node = GOSearchUtils.FindInSceneRootNode("DebugConsole");
                     if (node != null)
                     {
                         SLog.Print("搜索到DebugConsole");
