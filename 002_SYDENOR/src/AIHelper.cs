@@ -343,9 +343,8 @@ namespace SYDENOR
         }
 
         /// <summary>
-        /// Chooses the smallest |dot(forward, dir)|, so the winner is the target most nearly
-        /// perpendicular to forward, not the one straight ahead. A target at the user's position
-        /// normalizes to zero, gets dot 0 and wins.
+        /// Chooses the largest dot(forward, dir), so the winner is the target with the smallest
+        /// angle to forward, the one most directly ahead.
         /// </summary>
         public static Transform GetDirectClosestTarget(Transform user, List<Transform> targets)
         {
@@ -357,7 +356,7 @@ namespace SYDENOR
                 var t = targets[i];
                 var vec3 = t.position - user.position;
                 vec3 = vec3.normalized;
-                float dis = Mathf.Abs(Vector3.Dot(userFowrad, vec3));
+                float dis = -Vector3.Dot(userFowrad, vec3);
                 if (dis < minDis)
                 {
                     minDis = dis;

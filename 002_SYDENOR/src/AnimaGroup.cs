@@ -41,8 +41,8 @@ namespace SYDENOR
         /// </summary>
         HashSet<string> _animSet = null;
         /// <summary>
-        /// Built once and cached. Later changes to _animations aren't seen, and the raw _stateName
-        /// is used without the GetStateName fallback.
+        /// Built once and cached. Later changes to _animations aren't seen; names come from
+        /// GetStateName, so an empty state name falls back to the clip's name.
         /// </summary>
         void init_animation_names()
         {
@@ -52,7 +52,7 @@ namespace SYDENOR
                 for (int i = 0; i < _animations.Count; i++)
                 {
                     var animCell = _animations[i];
-                    _animSet.Add(animCell._stateName);
+                    _animSet.Add(animCell.GetStateName());
                 }
             }
         }

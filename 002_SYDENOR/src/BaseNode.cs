@@ -99,10 +99,10 @@ namespace SYDENOR
 
         public void Reset()
         {
-            // Reset does not call OnReset, so children and timers of a composite node keep their
-            // state.
+            // OnReset lets a composite node reset its children and a timed node its timer.
             _initFlag = false;
             _activeFlag = true;
+            OnReset();
         }
 
         public bool NodeUpdate()

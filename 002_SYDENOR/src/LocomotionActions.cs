@@ -58,9 +58,9 @@ namespace SYDENOR {
 
                 var characterController = _locomotion.characterController;
                 Transform trans = targetTrans;
-                // The flag name is inverted in effect: true routes movement through the
-                // NavMeshAgent, false through the CharacterController or raw transform.
-                if(_stopPathFind) {
+                // As in ActionMoveDirect: false routes movement through the NavMeshAgent, true
+                // through the CharacterController or raw transform.
+                if(!_stopPathFind) {
                     _locomotion.navMeshAgent.Move(destMove);
                 } else {
                     if(characterController != null) {
@@ -101,8 +101,8 @@ namespace SYDENOR {
                 Action<bool> arrivedCallback = null, bool change_direct = true) {
                 _arrivedCallback = arrivedCallback;
                 _stopPathFind = stopPathFind;
-                // The agent is disabled here, yet Action later calls navMeshAgent.Move on this
-                // same path.
+                // The agent is disabled here, and Action then moves through the
+                // CharacterController or the transform.
                 if(_stopPathFind) {
                     var agent = _locomotion.navMeshAgent;
                     if(agent) {
@@ -143,7 +143,7 @@ namespace SYDENOR {
 
                 var characterController = _locomotion.characterController;
                 Transform trans = targetTrans;
-                if(_stopPathFind) {
+                if(!_stopPathFind) {
                     _locomotion.navMeshAgent.Move(destMove);
                 } else {
                     if(characterController != null) {
@@ -216,8 +216,8 @@ namespace SYDENOR {
             public override bool Action() {
                 Vector3 destMove = _velo * Time.deltaTime;
 
-                // Here false routes through the agent and true through the controller, the reverse
-                // of the other move actions.
+                // False routes through the agent and true through the controller, as in the other
+                // move actions.
                 if(!_stopPathFind) {
                     if(_locomotion.navMeshAgent.enabled) {
                         _locomotion.navMeshAgent.Move(destMove);

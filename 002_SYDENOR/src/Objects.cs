@@ -92,6 +92,10 @@ namespace SYDENOR
         /// </summary>
         public PoolInterface Obtain()
         {
+            if (_option._recycleWhenObtain)
+            {
+                RecycleAll();
+            }
             PoolInterface trans = null;
             int lastIndex = _freeList.Count - 1;
             if (lastIndex < 0)

@@ -18,8 +18,8 @@ namespace SYDENOR
 
         public override void OnReset()
         {
-            // Throws if no children were ever added, since the list is created lazily.
-            for (int i = 0; i < _childrenNodes.Count; i++)
+            // The list is created lazily, so a node added before its children has none yet.
+            for (int i = 0; _childrenNodes != null && i < _childrenNodes.Count; i++)
             {
                 _childrenNodes[i].Reset();
             }

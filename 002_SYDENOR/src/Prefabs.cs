@@ -89,6 +89,10 @@ namespace SYDENOR
         /// </summary>
         public Transform Obtain(Transform parent = null, Vector3 localPos = default)
         {
+            if (_option._recycleWhenObtain)
+            {
+                RecycleAll();
+            }
             Transform trans = null;
             int lastIndex = _freeList.Count - 1;
             if (lastIndex < 0)

@@ -7,8 +7,8 @@ namespace SYDENOR
     public static class SCatchUtils
     {
         /// <summary>
-        /// Adds the root itself if it passes, then walks children only when recursion is on. count
-        /// limits the depth, and 0 stops before any child.
+        /// Adds the root itself if it passes. With recursion off it adds the direct children that
+        /// pass; with it on it walks down, count limiting the depth, and 0 stops before any child.
         /// </summary>
         public static void CatchAllChildren(Transform targetRoot, List<Transform> ret, Func<Transform, bool> filterFunc,
              bool recursion, int count)
@@ -31,6 +31,10 @@ namespace SYDENOR
                         return;
                     }
                     CatchAllChildren(target1, ret, filterFunc, true, count - 1);
+                }
+                else if (filterFunc(target1))
+                {
+                    ret.Add(target1);
                 }
             }
         }

@@ -87,8 +87,11 @@ namespace SYDENOR
 		
 		public string DumpStatus ()
 		{
-			string msg = "";
-			return msg;
+			var sb = new System.Text.StringBuilder ();
+			foreach (var kv in _eventMap) {
+				sb.Append (string.Format ("[{0}] listeners = {1}\n", kv.Key, kv.Value.listenerCount));
+			}
+			return sb.ToString ();
 		}
 		
 		private Dictionary<string, EventVector> _eventMap = new Dictionary<string, EventVector> ();
@@ -180,6 +183,10 @@ namespace SYDENOR
 			}
             
 			internal bool _lock;
+
+			internal int listenerCount {
+				get { return _events.Count + (_eventsMap == null ? 0 : _eventsMap.Count); }
+			}
 			
 			internal void triggerEvent (object[] args)
 			{

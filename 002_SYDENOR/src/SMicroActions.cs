@@ -188,6 +188,13 @@ namespace SYDENOR
             for (int i = 0; i < _passArray.Length; i++)
             {
                 var item = _passArray[i];
+                // Listed in run order, the oldest action first.
+                sb.Append(string.Format("[{0}] ", i));
+                for (int j = item._list.Count - 1; j >= 0; j--)
+                {
+                    sb.Append(item._list[j].GetType().Name).Append(", ");
+                }
+                sb.Append('\n');
             }
 
             return sb.ToString();

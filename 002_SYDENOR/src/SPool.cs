@@ -72,6 +72,10 @@ namespace SYDENOR
                     continue;
                 }
 
+                if (_optionTemplate != null)
+                {
+                    _optionTemplate.CopyToTarget(options._option);
+                }
                 options.initPrefab(this);
                 _prefabsMap.Add(key, options);
             }

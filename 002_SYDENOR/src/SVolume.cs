@@ -83,7 +83,13 @@ namespace SYDENOR
 
         public void SetVisible(bool visible)
         {
-            
+            for (int i = 0; i < _cells.Count; i++)
+            {
+                foreach (var r in _cells[i].GetComponentsInChildren<Renderer>(true))
+                {
+                    r.enabled = visible;
+                }
+            }
         }
     }
 }

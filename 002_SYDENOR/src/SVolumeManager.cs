@@ -119,7 +119,7 @@ namespace SYDENOR
 
         public void TriggerExitVolume(SVolume volume)
         {
-            // _prevVolume here records the last exited volume, which UpdateGroup then deactivates.
+            // _prevVolume here records the last exited volume.
             if (_volumeQueue.Contains(volume))
             {
                 _volumeQueue.Remove(volume);
@@ -158,12 +158,11 @@ namespace SYDENOR
 
         public void UpdateGroup()
         {
-            // With nothing queued, the last exited volume is deactivated, and then the group keeps
-            // trying to deactivate its previous current volume on every later frame with an empty
-            // queue.
+            // With nothing queued, the current volume is deactivated once and the group is left
+            // with no current volume.
             if (_volumeQueue.Count <= 0)
             {
-                _prevVolume?.OnVolumeInactive();
+                _currVolume?.OnVolumeInactive();
                 _prevVolume = _currVolume;
                 _currVolume = null;
                 return;
@@ -182,11 +181,11 @@ namespace SYDENOR
                 }
             }
 
-            // Switches only when the winner changes. The old current volume becomes _prevVolume
-            // but is deactivated only on a later switch, not here.
+            // Switches only when the winner changes. The old current volume is deactivated and
+            // becomes _prevVolume.
             if (max != _currVolume)
             {
-                _prevVolume?.OnVolumeInactive();
+                _currVolume?.OnVolumeInactive();
                 _prevVolume = _currVolume;
                 _currVolume = max;
                 _currVolume.OnVolumeActive();

@@ -62,11 +62,11 @@ namespace SYDENOR
         }
 
         /// <summary>
-        /// Currently returns null for every input, so callers must handle a null result.
+        /// Loads the asset named dataName under dataPath; both types load through Resources.
         /// </summary>
         public static T GetSceneData<T>(string dataName, string dataPath, SceneDataType type) where T : ScriptableObject
         {
-            return null;
+            return Resources.Load<T>(dataPath + dataName);
         }
     }
 }

@@ -204,7 +204,7 @@ namespace SF2D{
         /// - 将Locomotion2D的刷新从Update转移到FixedUpdate
         /// - 确保这些Locomotion行为在各个FixedUpdate之后执行
         /// </summary>
-        private void FixedUpdate()
+        protected virtual void FixedUpdate()
         {
             this.runActions();
         }

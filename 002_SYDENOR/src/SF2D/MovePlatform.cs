@@ -16,5 +16,15 @@ namespace SF2D
                 return _delta;
             }
         }
+
+        /// <summary>
+        /// delta is the platform's movement over this physics step's actions.
+        /// </summary>
+        protected override void FixedUpdate()
+        {
+            _prevPosition = transform.position;
+            base.FixedUpdate();
+            _delta = (Vector2)transform.position - _prevPosition;
+        }
     }
 }
