@@ -8,6 +8,15 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
+    /// A scene script that runs the given code in its Update, as a game's own script would.
+    /// </summary>
+    public class Ticker : MonoBehaviour
+    {
+        public Action tick;
+        void Update() => tick?.Invoke();
+    }
+
+    /// <summary>
     /// Base of every test: a fresh stand-in world, and the log lines it produces.
     /// </summary>
     public abstract class World : IDisposable
@@ -36,6 +45,8 @@ namespace Tests
             go.SetActive(true);
             return c;
         }
+
+        protected static Ticker Tick(Action tick) => Make<Ticker>("Ticker", t => t.tick = tick);
 
         protected static GameObject Box(string name, Vector3 position, Vector3 size, string layer = null, bool trigger = false)
         {

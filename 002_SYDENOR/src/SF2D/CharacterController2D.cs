@@ -257,7 +257,8 @@ namespace SF2D{
                 }
                 else
                 {
-                    IsCeilinged = false;
+                    // Any of the three upward rays hitting something counts as a ceiling.
+                    IsCeilinged = (i > 0 && IsCeilinged) || hitCount > 0;
                 }
             }
 

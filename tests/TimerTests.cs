@@ -1,0 +1,75 @@
+using SYDENOR;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class TimerTests : World
+    {
+        [Fact] // J05
+        public void TimerFiresAfterItsIntervalAndScalesWithTimeScale()
+        {
+            var timer = new STimer(1f);
+            timer.Restart();
+            EngineHost.RunSeconds(0.5f);
+            Assert.False(timer.OverTime());
+            Assert.Equal(0.5f, timer.GetTimeRate(), 2);
+            EngineHost.RunSeconds(0.6f);
+            Assert.True(timer.OverTime());
+            Assert.False(timer.OverTime());
+
+            Time.timeScale = 0.5f;
+            timer.Restart();
+            EngineHost.RunSeconds(1.5f);
+            Assert.False(timer.OverTime());
+            EngineHost.RunSeconds(0.6f);
+            Assert.True(timer.OverTime());
+
+            var cool = new CoolTimer(1f);
+            cool.StartCoolDown();
+            Assert.True(cool.isCooling);
+            EngineHost.RunSeconds(2.2f);
+            Assert.True(cool.isReady);
+        }
+
+        [Fact]
+        public void OncePauseRealAndRandomTimers()
+        {
+            var once = new STimer(0.2f, true);
+            once.Restart();
+            EngineHost.RunSeconds(0.3f);
+            Assert.True(once.OverTime());
+            EngineHost.RunSeconds(0.3f);
+            Assert.False(once.OverTime());
+            Assert.True(once.pause);
+
+            var paused = new STimer(0.1f);
+            paused.Restart();
+            paused.pause = true;
+            EngineHost.RunSeconds(0.3f);
+            Assert.False(paused.OverTime());
+
+            Time.timeScale = 0f;
+            var real = new SRealTimer(0.5f);
+            real.Restart();
+            bool realFired = false;
+            Tick(() => realFired |= real.OverTime());
+            EngineHost.RunSeconds(0.6f);
+            Assert.True(realFired);
+            Time.timeScale = 1f;
+
+            var rand = new SRandTimer(1f, 2f);
+            rand.Restart();
+            float fired = -1;
+            Tick(() => { if (fired < 0 && rand.OverTime()) fired = Time.time; });
+            float start = Time.time;
+            EngineHost.RunSeconds(2.2f);
+            Assert.InRange(fired - start, 1f, 2.05f);
+
+            var cool = new CoolTimer(5f);
+            cool.StartCoolDown();
+            cool.SetReady();
+            Assert.True(cool.isReady);
+        }
+    }
+}
