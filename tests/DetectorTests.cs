@@ -214,6 +214,9 @@ namespace Tests
 
             GameBroadcast.BroadcastMessage(Vector3.zero, GameBroadcast.GetBox(new Vector3(1.5f, 1, 0.2f), ~0), alive => a.transform, "OnHit");
             Assert.Equal(1, a.hits);
+            GameBroadcast.BroadcastMessage(Vector3.zero, GameBroadcast.GetBox(new Vector3(1.5f, 1, 0.2f), ~0), alive => null, "OnHit");
+            Assert.Equal(2, a.hits);
+            Assert.Equal(1, b.hits);
 
             var seen = new List<Transform>();
             GameBroadcast.Broadcast(Vector3.zero, GameBroadcast.GetBox(new Vector3(1.5f, 1, 0.2f), ~0), null, GameBroadcast.GetCustomMessageSender(seen.Add));

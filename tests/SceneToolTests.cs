@@ -198,7 +198,9 @@ namespace Tests
             Assert.Null(byName.GetGameObject());
             var chest = Box("Chest", new Vector3(1, 0, 0), Vector3.one);
             EngineHost.Step();
+            chest.transform.position = new Vector3(50, 0, 0);
             Assert.Same(chest, byName.GetGameObject());
+            chest.transform.position = new Vector3(1, 0, 0);
             var byStart = Make<SAutoReference>("Ref2", r => { r._argString = "Che"; r._searchType = SAutoReference.SearchType.NameStart; r._catchRadius = 2; });
             Assert.Same(chest, byStart.GetGameObject());
             chest.tag = "player";
