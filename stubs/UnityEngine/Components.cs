@@ -126,8 +126,7 @@ namespace UnityEngine
         public Vector2[] uv { get; set; } = new Vector2[0];
         public int[] triangles { get => _indices; set => _indices = value; }
         public int vertexCount => vertices.Length;
-        public MeshTopology topology { get; private set; }
-        public void SetIndices(int[] indices, MeshTopology topology, int submesh) { _indices = indices; this.topology = topology; }
+        public void SetIndices(int[] indices, MeshTopology topology, int submesh) => _indices = indices;
         public int[] GetIndices(int submesh) => _indices;
     }
 

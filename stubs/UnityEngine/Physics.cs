@@ -219,7 +219,7 @@ namespace UnityEngine
                 for (int j = i + 1; j < cols.Count; j++)
                 {
                     var a = cols[i]; var b = cols[j];
-                    if ((a.isTrigger || b.isTrigger) && a.gameObject != b.gameObject && a.bounds.Intersects(b.bounds)) now.Add((a, b));
+                    if ((a.isTrigger || b.isTrigger) && a.gameObject != b.gameObject && a.bounds.Intersects(b.bounds)) now.Add(a._id < b._id ? (a, b) : (b, a));
                 }
             foreach (var p in now) Send(p, _contacts.Contains(p) ? "OnTriggerStay" : "OnTriggerEnter");
             foreach (var p in _contacts.Where(p => !now.Contains(p)).ToList())
@@ -228,11 +228,12 @@ namespace UnityEngine
             _contacts.UnionWith(now);
         }
 
+        /// <summary>As in Unity, disabled scripts hear trigger messages too.</summary>
         internal static void Send<TC>((TC, TC) pair, string message) where TC : Component
         {
             foreach (var (self, other) in new[] { (pair.Item1, pair.Item2), (pair.Item2, pair.Item1) })
                 foreach (var mb in self.GetComponents<MonoBehaviour>())
-                    if (mb.enabled && other) Engine.Call(mb, message, other);
+                    if (mb._awoken && other) Engine.Call(mb, message, other);
         }
     }
 }

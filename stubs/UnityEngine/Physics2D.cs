@@ -27,7 +27,7 @@ namespace UnityEngine
     {
         [SerializeField] internal bool m_IsTrigger;
         [SerializeField] internal Vector2 m_Offset;
-        [SerializeField] internal Vector2 m_Size = Vector2.one;
+        [SerializeField] internal Vector2 m_Size = new Vector2(1, 1);
         public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
         public Vector2 offset { get => m_Offset; set => m_Offset = value; }
         public Vector2 size { get => m_Size; set => m_Size = value; }
@@ -130,7 +130,7 @@ namespace UnityEngine
                 for (int j = i + 1; j < cols.Count; j++)
                 {
                     var a = cols[i]; var b = cols[j];
-                    if ((a.isTrigger || b.isTrigger) && a.gameObject != b.gameObject && Overlap(a.bounds, b.bounds)) now.Add((a, b));
+                    if ((a.isTrigger || b.isTrigger) && a.gameObject != b.gameObject && Overlap(a.bounds, b.bounds)) now.Add(a._id < b._id ? (a, b) : (b, a));
                 }
             foreach (var p in now) Physics.Send(p, _contacts.Contains(p) ? "OnTriggerStay2D" : "OnTriggerEnter2D");
             foreach (var p in _contacts.Where(p => !now.Contains(p)).ToList())
