@@ -211,21 +211,24 @@ namespace UnityEngine
         }
 
         /// <summary>The physics step's trigger events: Enter, Stay and Exit to both objects.</summary>
-        internal static void Step()
+        internal static void Step() =>
+            Triggers(LiveColliders(), c => c.isTrigger, (a, b) => a.bounds.Intersects(b.bounds), _contacts, "");
+
+        /// <summary>Pairs that overlap where one is a trigger get Enter, then Stay; pairs that part get Exit.</summary>
+        internal static void Triggers<TC>(List<TC> cols, Func<TC, bool> isTrigger, Func<TC, TC, bool> overlap, HashSet<(TC, TC)> contacts, string suffix) where TC : Component
         {
-            var cols = LiveColliders();
-            var now = new HashSet<(Collider, Collider)>();
+            var now = new HashSet<(TC, TC)>();
             for (int i = 0; i < cols.Count; i++)
                 for (int j = i + 1; j < cols.Count; j++)
                 {
                     var a = cols[i]; var b = cols[j];
-                    if ((a.isTrigger || b.isTrigger) && a.gameObject != b.gameObject && a.bounds.Intersects(b.bounds)) now.Add(a._id < b._id ? (a, b) : (b, a));
+                    if ((isTrigger(a) || isTrigger(b)) && a.gameObject != b.gameObject && overlap(a, b)) now.Add(a._id < b._id ? (a, b) : (b, a));
                 }
-            foreach (var p in now) Send(p, _contacts.Contains(p) ? "OnTriggerStay" : "OnTriggerEnter");
-            foreach (var p in _contacts.Where(p => !now.Contains(p)).ToList())
-                if (p.Item1 && p.Item2) Send(p, "OnTriggerExit");
-            _contacts.Clear();
-            _contacts.UnionWith(now);
+            foreach (var p in now) Send(p, (contacts.Contains(p) ? "OnTriggerStay" : "OnTriggerEnter") + suffix);
+            foreach (var p in contacts.Where(p => !now.Contains(p)).ToList())
+                if (p.Item1 && p.Item2) Send(p, "OnTriggerExit" + suffix);
+            contacts.Clear();
+            contacts.UnionWith(now);
         }
 
         /// <summary>As in Unity, disabled scripts hear trigger messages too.</summary>

@@ -125,18 +125,7 @@ namespace UnityEngine
                 }
                 body.position = to;
             }
-            var now = new HashSet<(Collider2D, Collider2D)>();
-            for (int i = 0; i < cols.Count; i++)
-                for (int j = i + 1; j < cols.Count; j++)
-                {
-                    var a = cols[i]; var b = cols[j];
-                    if ((a.isTrigger || b.isTrigger) && a.gameObject != b.gameObject && Overlap(a.bounds, b.bounds)) now.Add(a._id < b._id ? (a, b) : (b, a));
-                }
-            foreach (var p in now) Physics.Send(p, _contacts.Contains(p) ? "OnTriggerStay2D" : "OnTriggerEnter2D");
-            foreach (var p in _contacts.Where(p => !now.Contains(p)).ToList())
-                if (p.Item1 && p.Item2) Physics.Send(p, "OnTriggerExit2D");
-            _contacts.Clear();
-            _contacts.UnionWith(now);
+            Physics.Triggers(cols, c => c.isTrigger, (a, b) => Overlap(a.bounds, b.bounds), _contacts, "2D");
         }
 
         static bool Overlap(Bounds a, Bounds b) => a.min.x <= b.max.x && a.max.x >= b.min.x && a.min.y <= b.max.y && a.max.y >= b.min.y;
