@@ -280,6 +280,7 @@ namespace UnityEngine
         }
 
         // ---------------------------------------------------------------- the frame
+        /// <summary>One frame of dt seconds, with one physics step of the same length.</summary>
         internal static void Step(float dt)
         {
             Time.frameCount++;
