@@ -107,10 +107,16 @@ namespace UnityEngine
             return list;
         }
 
+        static readonly Dictionary<Type, int> _orders = new Dictionary<Type, int>();
         static int Order(Component c)
         {
-            var a = (DefaultExecutionOrder)Attribute.GetCustomAttribute(c.GetType(), typeof(DefaultExecutionOrder), true);
-            return a == null ? 0 : a.order;
+            var t = c.GetType();
+            if (!_orders.TryGetValue(t, out var order))
+            {
+                var a = (DefaultExecutionOrder)Attribute.GetCustomAttribute(t, typeof(DefaultExecutionOrder), true);
+                _orders[t] = order = a == null ? 0 : a.order;
+            }
+            return order;
         }
 
         static List<Behaviour> Running() =>
