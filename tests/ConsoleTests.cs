@@ -1,3 +1,5 @@
+using System.Collections;
+using System.Reflection;
 using System.Linq;
 using SYDENOR;
 using UnityEngine;
@@ -40,9 +42,10 @@ namespace Tests
             Assert.False(console.consoleActiveFlag);
         }
 
-        [Fact]
+        [Fact] // issue 8.14: a console placed in the scene answers "show cmds" too
         public void CommandResultsUnknownCommandsAndDisabledPacks()
         {
+            ((IList)typeof(SDebugConsole).GetField("_cmdsList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
             var go = new GameObject("DebugConsole");
             go.SetActive(false);
             var made = go.AddComponent<SDebugConsole>();
@@ -50,8 +53,13 @@ namespace Tests
             panel.transform.SetParent(go.transform);
             made._output = panel.AddComponent<Text>();
             made._input = panel.AddComponent<InputField>();
+            go.SetActive(true);
+            EngineHost.Step();
             var console = SDebugConsole.Instance;
             Assert.Same(made, console);
+            console.ParseInput("show cmds");
+            Assert.Contains("pack : ConsoleSystem", console._output.text);
+            console._clearOutput();
             int ran = 0;
             var pack = SDebugConsoleCmds.Create("Results", true);
             pack.AddCmd("fail", h => (int)SDebugConsoleCmds.CmdRet.OP_FAIL);
@@ -115,6 +123,9 @@ namespace Tests
             capsule.AddComponent<CapsuleCollider>();
             capsule.AddComponent<SPhysicsVisible>();
             new GameObject("Empty").AddComponent<SPhysicsVisible>();
+            var turned = Box("Turned", new Vector3(0, 0, -20), Vector3.one);
+            turned.transform.rotation = Quaternion.Euler(0, 90, 0);
+            turned.AddComponent<SPhysicsVisible>();
             var flat = new GameObject("Flat");
             flat.AddComponent<BoxCollider2D>().size = new Vector2(2, 1);
             flat.AddComponent<SPhysicsVisible2D>();
@@ -126,6 +137,8 @@ namespace Tests
             Assert.Contains(drawn, g => g.shape == "cube");
             Assert.Contains(drawn, g => g.shape == "line" && g.a == new Vector3(1, 0.5f, 0) && g.b == new Vector3(-1, 0.5f, 0));
             Assert.Contains(drawn, g => g.shape == "wirecube" && g.a == new Vector3(5, 1, 0) && g.b == new Vector3(2, 2, 2));
+            // issue 8.7: a turned box's direction line runs along its own forward
+            Assert.Contains(drawn, g => g.shape == "line" && g.a == new Vector3(0, 0, -20) && g.b == new Vector3(0.5f, 0, -20));
             Assert.Equal(Color.yellow, SColor.GetColor(SColorEnum.Yellow));
         }
 

@@ -84,10 +84,11 @@ namespace Tests
             Detector.RaycastDetect(shooter, Detector.PlayerDetector, ray, 10f, ~0, 2);
             Assert.Equal(new[] { "hit Near", "hit Far" }, shooter.Calls);
 
+            // issue 8.8: each of the sector's rays reports its nearest hit first
             shooter.Calls.Clear();
-            var sector = new SectorInfo { _pos = new Vector3(0, 0, -1), _dir = Vector3.right, _range = 10f, _halfRad = Mathf.PI / 4 };
+            var sector = new SectorInfo { _pos = Vector3.zero, _dir = Vector3.right, _range = 10f, _halfRad = Mathf.PI / 4 };
             Detector.SectorDetect(shooter, Detector.PlayerDetector, sector, ~0, 1, true);
-            Assert.Equal(new[] { "hit Far", "hit Near" }, shooter.Calls.OrderBy(c => c));
+            Assert.Equal(new[] { "hit Near", "hit Near" }, shooter.Calls);
         }
 
         static Detector2D Det2D(string name, string tag, Detector2D.DetectorType type, User user, Vector2 at)
@@ -143,6 +144,11 @@ namespace Tests
             Assert.True(AIHelper.FindPlayer(user, Vector3.zero, new Vector3(2.5f, 1, 1), false));
             Assert.Equal(new[] { "Friend" }, AIHelper.GetResults().Select(t => t.name));
             Assert.False(AIHelper.FindEnemy(user, new Vector3(-5, 0, 0), Vector3.one, false));
+            // issue 8.9: a local centre turns with the user
+            user.rotation = Quaternion.Euler(0, 90, 0);
+            Assert.True(AIHelper.FindEnemy(user, new Vector3(0, 0, 3), new Vector3(0.5f, 1, 0.5f), true));
+            Assert.Equal(new[] { "Near" }, AIHelper.GetResults().Select(t => t.name));
+            user.rotation = Quaternion.identity;
 
             Box("Wall", new Vector3(1.5f, 0, 0), new Vector3(0.2f, 3, 3), "Default");
             int walls = LayerMask.GetMask("Default");
@@ -212,11 +218,13 @@ namespace Tests
             Assert.Equal(0, far.hits);
             Assert.Equal(new object[] { 7, "x" }, a.args);
 
-            GameBroadcast.BroadcastMessage(Vector3.zero, GameBroadcast.GetBox(new Vector3(1.5f, 1, 0.2f), ~0), alive => a.transform, "OnHit");
+            // issue 8.10: the filter skips just the transforms it returns true for
+            GameBroadcast.BroadcastMessage(Vector3.zero, GameBroadcast.GetSphere(2f, ~0), t => t == a.transform, "OnHit");
             Assert.Equal(1, a.hits);
-            GameBroadcast.BroadcastMessage(Vector3.zero, GameBroadcast.GetBox(new Vector3(1.5f, 1, 0.2f), ~0), alive => null, "OnHit");
+            Assert.Equal(2, b.hits);
+            GameBroadcast.BroadcastMessage(Vector3.zero, GameBroadcast.GetBox(new Vector3(1.5f, 1, 0.2f), ~0), t => false, "OnHit");
             Assert.Equal(2, a.hits);
-            Assert.Equal(1, b.hits);
+            Assert.Equal(2, b.hits);
 
             var seen = new List<Transform>();
             GameBroadcast.Broadcast(Vector3.zero, GameBroadcast.GetBox(new Vector3(1.5f, 1, 0.2f), ~0), null, GameBroadcast.GetCustomMessageSender(seen.Add));

@@ -173,17 +173,21 @@ namespace Tests
             Assert.NotNull(actions.FindAction<Other>(1));
         }
 
-        [Fact]
+        [Fact] // issue 8.4: removed actions go back to the pool
         public void MicroActionsRemoveAndClear()
         {
             Step.Log.Clear();
-            var actions = new SMicroActions();
+            var pool = Make<SMicroActionPool>("Micro", p => p._option = new SPoolOption());
+            var actions = new SMicroActions(pool);
             actions.CreatePass(1);
-            actions.PushAction(new Step { frames = 9 });
-            actions.PushAction(new Other());
+            var step = pool.ObtainAction<Step>();
+            step.frames = 9;
+            actions.PushAction(step);
+            actions.PushAction(pool.ObtainAction<Other>());
             actions.UpdateActions();
             actions.RemoveAction<Step>();
             Assert.Null(actions.FindAction<Step>());
+            Assert.Equal(0, pool[typeof(Step)].ObtainCount);
             actions.ClearActions();
             Assert.Null(actions.FindAction<Other>());
             Assert.Equal("[0] \n", actions.GetSActions());
@@ -237,6 +241,23 @@ namespace Tests
             Assert.Equal(2, late);
         }
 
+        [Fact] // issue 8.2
+        public void ChangesQueuedDuringATriggerStayWithTheirOwnEvent()
+        {
+            var events = SEventManager.Instance;
+            events.ClearEvents();
+            System.Action<object[]> added = _ => { };
+            events.AddEventListener("inner", _ => { });
+            events.AddEventListener("outer", _ =>
+            {
+                events.AddEventListener("outer", added);
+                events.TriggerEvent("inner");
+            });
+            events.TriggerEvent("outer");
+            Assert.True(events.HasEventListener("outer", added));
+            Assert.False(events.HasEventListener("inner", added));
+        }
+
         [Fact] // J11
         public void SchedulersStepTasksAndRunHooks()
         {
@@ -263,6 +284,21 @@ namespace Tests
             Object.Destroy(go);
             EngineHost.Step();
             Assert.Equal(new[] { "awake", "fixed", "update", "late", "fixed", "update", "late", "destroy" }, log.Skip(2));
+        }
+
+        [Fact] // issue 8.3
+        public void RemoveTaskEndsEveryScheduleWithItsKey()
+        {
+            Scheduler.UnlockCreate(typeof(Scheduler));
+            var log = new List<string>();
+            var scheduler = Scheduler.Instance;
+            scheduler.AddSequenceTask("a", () => { log.Add("a1"); return true; }, () => { log.Add("a2"); return true; });
+            scheduler.AddSequenceTask("a", () => { log.Add("b1"); return true; }, () => { log.Add("b2"); return true; });
+            scheduler.AddSequenceTask("c", () => { log.Add("c1"); scheduler.RemoveTask("c"); return true; }, () => { log.Add("c2"); return true; });
+            EngineHost.Step();
+            scheduler.RemoveTask("a");
+            EngineHost.Run(3);
+            Assert.Equal(new[] { "c1", "b1", "a1" }, log);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace Tests
             return loco;
         }
 
-        [Fact] // J13
+        [Fact] // J13, issue 8.11: arrival is reported once
         public void MoveToWalksItsDistanceAndReportsArrival()
         {
             var loco = Walker(new Vector3(0, 1, 0));
@@ -32,7 +32,7 @@ namespace Tests
             Assert.Equal(1.5f, loco.transform.position.x, 1);
             EngineHost.RunSeconds(0.6f);
             Near(new Vector3(3, 1, 0), loco.transform.position);
-            Assert.Equal(new[] { true, false }, arrived);
+            Assert.Equal(new[] { true }, arrived);
             Assert.False(loco.CheckLocomotionActionRunning<Acts.ActionMoveTo>());
         }
 
@@ -194,6 +194,12 @@ namespace Tests
             EngineHost.RunSeconds(0.6f);
             Assert.Equal(new Vector3(4, 0, 0), Round(body.transform.position));
             Assert.Equal(1f, body.gravityScale);
+            // issue 8.12: a jump from the ground leaves it
+            float peak = 0;
+            Tick(() => peak = Mathf.Max(peak, body.transform.position.y));
+            body.RunLocomotionAction<Locomotion2DActions.Jump>().SetTarget(new Vector2(2, 0), 2, 1);
+            EngineHost.RunSeconds(1.1f);
+            Assert.True(peak > 0.5f, "peak " + peak);
             body.RemoveLocomotionAction<Locomotion2DActions.Gravity>();
 
             body.RunLocomotionAction<Locomotion2DActions.MoveToXDirect>().SetTarget(2f, 4f);
@@ -211,6 +217,7 @@ namespace Tests
             EngineHost.RunSeconds(1.2f);
             Assert.False(body.characterController.IsCeilinged);
             Assert.Equal(0f, body.transform.position.x, 0);
+            Assert.Equal(1f, body.gravityScale); // issue 8.13
         }
 
         [Fact] // fault 11: the platform's delta

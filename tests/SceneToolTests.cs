@@ -49,6 +49,7 @@ namespace Tests
             player.transform.position = new Vector3(9, 0, 0);
             EngineHost.Run(3);
             Assert.Null(manager.GetCurrVolume());
+            Assert.Same(high, manager.GetPrevVolume()); // issue 8.5
             Assert.Equal(new[] { "Active", "Inactive" }, high.GetComponent<VolumeListener>().heard);
             Assert.Equal(new[] { "Active", "Inactive" }, low.GetComponent<VolumeListener>().heard);
         }

@@ -71,5 +71,24 @@ namespace Tests
             cool.SetReady();
             Assert.True(cool.isReady);
         }
+
+        [Fact] // issue 8.1
+        public void RandomTimerFiresWithTheTimerUnderTimeScale()
+        {
+            Time.timeScale = 0.5f;
+            var timer = new STimer(1f);
+            var rand = new SRandTimer(1f, 1f);
+            timer.Restart();
+            rand.Restart();
+            int timerFrame = 0, randFrame = 0;
+            Tick(() =>
+            {
+                if (timerFrame == 0 && timer.OverTime()) timerFrame = Time.frameCount;
+                if (randFrame == 0 && rand.OverTime()) randFrame = Time.frameCount;
+            });
+            EngineHost.Run(40, 0.125f);
+            Assert.NotEqual(0, timerFrame);
+            Assert.Equal(timerFrame, randFrame);
+        }
     }
 }

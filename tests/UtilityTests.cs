@@ -76,6 +76,10 @@ namespace Tests
             Assert.Equal(typeof(SPool), SReflectUtils.GetCustomType("SYDENOR.SPool"));
             var pairs = SDeepCopyUtils.DeepCopy(new List<PairSF> { new PairSF { _v1 = "x", _v2 = 2 } });
             Assert.Equal("x", pairs[0]._v1);
+            // issue 8.6: copyByMark copies the marked fields alone
+            var marks = SDeepCopyUtils.DeepCopy(new[] { a }, true);
+            Assert.Equal((5, 0), (marks[0].copied, marks[0].skipped));
+            Assert.Equal(0, SDeepCopyUtils.DeepCopy(new List<Marked> { a }, true)[0].skipped);
             Assert.Null(SDeepCopyUtils.DeepCopyStruct(new[] { "s" }.Select(s => (object)s).ToArray()));
 
             var go = new GameObject("Holder");

@@ -171,13 +171,15 @@ namespace SYDENOR
         }
 
         /// <summary>
-        /// The box is axis-aligned (Quaternion.identity) and centered at user.position + center;
-        /// the user's own transform is skipped. With rayCast set, any hit on rayCastLayer between
+        /// The box is axis-aligned (Quaternion.identity) and centered at user.position + center,
+        /// with center turned by user.rotation when localCenterFlag is set; the user's own
+        /// transform is skipped. With rayCast set, any hit on rayCastLayer between
         /// the user and the target drops that target.
         /// </summary>
         public static bool FindTargetCondition(Transform user, Vector3 center, Vector3 halfSize, bool localCenterFlag, Func<Collider, bool> cond, int targetLayer, bool rayCast = false, int rayCastLayer = 0)
         {
             _temp.Clear();
+            if (localCenterFlag) center = user.rotation * center;
             int count = Physics.OverlapBoxNonAlloc(user.position + center, halfSize, _tempCollider, Quaternion.identity, targetLayer);
             if (count > 0)
             {

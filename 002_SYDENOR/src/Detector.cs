@@ -234,10 +234,16 @@ namespace SYDENOR
                 dir.y = 0;
                 ray.direction = dir.normalized;
                 int count = Physics.RaycastNonAlloc(ray, _tempRaycaseRet, sectorInfo._range, layerMask);
-                int tmp = testCount;
+                _tempRaycastRetsTrans.Clear();
                 for (int j = 0; j < count; ++j)
                 {
-                    if (HandleHit(user, tag, _tempRaycaseRet[j]))
+                    _tempRaycastRetsTrans.Add(_tempRaycaseRet[j]);
+                }
+                AIHelper.SortByDistance(ray.origin, _tempRaycastRetsTrans);
+                int tmp = testCount;
+                for (int j = 0; j < _tempRaycastRetsTrans.Count; ++j)
+                {
+                    if (HandleHit(user, tag, _tempRaycastRetsTrans[j]))
                     {
                         if (--tmp <= 0)
                             break;

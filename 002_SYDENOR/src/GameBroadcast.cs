@@ -86,7 +86,7 @@ namespace SYDENOR
         }
 
         //====================================================================================
-        private static int handle_broadcast(Vector3 pos, GOChecker checker, GOSender sender, Func<bool, Transform> filter = null)
+        private static int handle_broadcast(Vector3 pos, GOChecker checker, GOSender sender, Func<Transform, bool> filter = null)
         {
             int curSize = checker.OnOverlapTest(pos, _tempColliders);
 
@@ -122,7 +122,7 @@ namespace SYDENOR
             return _boxGOChecker;
         }
 
-        static public void BroadcastMessage(Vector3 pos, BoxGOChecker box, Func<bool, Transform> filter, string msg, params object[] args)
+        static public void BroadcastMessage(Vector3 pos, BoxGOChecker box, Func<Transform, bool> filter, string msg, params object[] args)
         {
             _msgGOSender._message = msg;
             _msgGOSender._args = args;
@@ -137,7 +137,7 @@ namespace SYDENOR
             return _sphereGOChecker;
         }
 
-        static public void BroadcastMessage(Vector3 pos, SphereGOChecker sphere, Func<bool, Transform> filter, string msg, params object[] args)
+        static public void BroadcastMessage(Vector3 pos, SphereGOChecker sphere, Func<Transform, bool> filter, string msg, params object[] args)
         {
             _msgGOSender._message = msg;
             _msgGOSender._args = args;
@@ -153,7 +153,7 @@ namespace SYDENOR
         }
 
         // GenericMessage
-        static public void Broadcast(Vector3 pos, GOChecker checker, Func<bool, Transform> filter, GOSender sender)
+        static public void Broadcast(Vector3 pos, GOChecker checker, Func<Transform, bool> filter, GOSender sender)
         {
             handle_broadcast(pos, checker, sender, filter);
         }

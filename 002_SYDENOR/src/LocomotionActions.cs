@@ -161,11 +161,12 @@ namespace SYDENOR {
                     trans.forward = currRotDir;
                 }
 
-                // The callback is not cleared after reporting true, so the following onEnd calls
-                // Exit and it fires again with false.
+                // The callback is cleared after reporting true, so the following onEnd's Exit
+                // does not report false as well.
                 if(_timer.OverTime()) {
                     if(_arrivedCallback != null) {
                         _arrivedCallback(true);
+                        _arrivedCallback = null;
                     }
                     return true;
                 }

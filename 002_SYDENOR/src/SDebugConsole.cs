@@ -285,6 +285,9 @@ namespace SYDENOR
 
         void Start()
         {
+            // A console placed in the scene sets _instance in Awake, so the getter never registers
+            // the system pack for it.
+            AddOutputDebugConsole();
             var console = SDebugConsoleCmds.Create("ConsoleController", true);
             console.AddCmd("clear", (handler) =>
             {

@@ -49,7 +49,14 @@ namespace SYDENOR
                 // Throws if T has no public parameterless constructor. A null element makes
                 // CopyPublicFields throw on obj.GetType().
                 T newv = (T)Activator.CreateInstance(typeof(T));
-                SReflectUtils.CopyPublicFields(val, newv);
+                if (copyByMark)
+                {
+                    SReflectUtils.CopyFields(val, newv);
+                }
+                else
+                {
+                    SReflectUtils.CopyPublicFields(val, newv);
+                }
                 newlist.Add(newv);
             }
 
@@ -72,7 +79,14 @@ namespace SYDENOR
             {
                 T val = source[i];
                 T newv = (T)Activator.CreateInstance(typeof(T));
-                SReflectUtils.CopyPublicFields(val, newv);
+                if (copyByMark)
+                {
+                    SReflectUtils.CopyFields(val, newv);
+                }
+                else
+                {
+                    SReflectUtils.CopyPublicFields(val, newv);
+                }
 
                 newlist[i] = newv;
             }

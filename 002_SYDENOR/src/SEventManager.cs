@@ -112,11 +112,11 @@ namespace SYDENOR
 				return _eventsMap ?? (_eventsMap = new Dictionary<String, Action<object[]>> ());
 			}
 			
-			private static List<Action<object[]>> _tempDeleteList = new List<Action<object[]>> ();
-			private static List<Action<object[]>> _tempAddList = new List<Action<object[]>> ();
-			private static List<string> _temp_key_delete_list = new List<String>();
-			private static List<Action<object[]>> _temp_key_add_action_list = new List<Action<object[]>> ();
-			private static List<string> _temp_key_add_key_list = new List<String> ();
+			private List<Action<object[]>> _tempDeleteList = new List<Action<object[]>> ();
+			private List<Action<object[]>> _tempAddList = new List<Action<object[]>> ();
+			private List<string> _temp_key_delete_list = new List<String>();
+			private List<Action<object[]>> _temp_key_add_action_list = new List<Action<object[]>> ();
+			private List<string> _temp_key_add_key_list = new List<String> ();
 
 			private void addTempDeleteList(string key)
 			{

@@ -70,6 +70,12 @@ namespace SYDENOR
                     {
                         action.End();
                         _list.RemoveAt(i);
+
+                        // 回收
+                        if (_parent._actionPool != null)
+                        {
+                            _parent._actionPool.Back(action);
+                        }
                     }
                 }
             }

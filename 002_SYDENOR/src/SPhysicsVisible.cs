@@ -59,9 +59,8 @@ namespace SYDENOR
 
                 if (_show_direct)
                 {
-                    // The matrix already rotates, so drawing along the world forward here turns
-                    // the line twice unless the object has no rotation.
-                    Gizmos.DrawLine(Vector3.zero, transform.forward * 0.5f);
+                    // The matrix already rotates, so the line is drawn along the local forward.
+                    Gizmos.DrawLine(Vector3.zero, Vector3.forward * 0.5f);
                 }
                 Gizmos.matrix = oldMatrix;
             }

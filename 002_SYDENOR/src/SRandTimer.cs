@@ -43,7 +43,7 @@ namespace SYDENOR
             // Restart resets only the elapsed time; the drawn interval is kept until it elapses or
             // a range setter runs.
             currentTime = 0;
-            _prevTime = Time.time;
+            _prevTime = Time.unscaledTime;
         }
 
         public void SetIntervalRangeMinMax(float start, float end)
@@ -85,12 +85,12 @@ namespace SYDENOR
         }
 
         /// <summary>
-        /// Measures Time.time since the last call and scales it by timeScale; with no Restart,
-        /// _prevTime is -1 and the first delta is Time.time + 1.
+        /// Measures Time.unscaledTime since the last call and scales it by timeScale; with no Restart,
+        /// _prevTime is -1 and the first delta is Time.unscaledTime + 1.
         /// </summary>
         public virtual float DeltaTime()
         {
-            var current = Time.time;
+            var current = Time.unscaledTime;
             var delta = current - _prevTime;
             // A gap over 1000 seconds is logged and replaced by one frame's deltaTime, and
             // _prevTime is left unchanged.

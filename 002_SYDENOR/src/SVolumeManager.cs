@@ -158,13 +158,16 @@ namespace SYDENOR
 
         public void UpdateGroup()
         {
-            // With nothing queued, the current volume is deactivated once and the group is left
-            // with no current volume.
+            // With nothing queued, the current volume is deactivated once, recorded as the
+            // previous one, and the group is left with no current volume.
             if (_volumeQueue.Count <= 0)
             {
-                _currVolume?.OnVolumeInactive();
-                _prevVolume = _currVolume;
-                _currVolume = null;
+                if (_currVolume != null)
+                {
+                    _currVolume.OnVolumeInactive();
+                    _prevVolume = _currVolume;
+                    _currVolume = null;
+                }
                 return;
             }
 

@@ -13,6 +13,7 @@ namespace SYDENOR
         {
             public Func<bool>[] _callback;
             public int _currentFuncIndex;
+            public string _key;
             /// <summary>
             /// Returns true when the sequence is finished or empty, which removes it; only one step
             /// runs per frame.
@@ -43,7 +44,7 @@ namespace SYDENOR
         private bool _willClearTask;
 
         /// <summary>
-        /// The key is not stored. Adding a task while Update is iterating is refused, so tasks
+        /// The key is kept for RemoveTask. Adding a task while Update is iterating is refused, so tasks
         /// cannot start other tasks.
         /// </summary>
         public void AddSequenceTask(string key, params Func<bool>[] funcs)
@@ -56,12 +57,20 @@ namespace SYDENOR
             var schedule = new Schedule();
             schedule._callback = funcs;
             schedule._currentFuncIndex = 0;
+            schedule._key = key;
             _executeList.Add(schedule);
         }
 
         public void RemoveTask(string key)
         {
-
+            // Dropping the steps ends the schedule; Update then removes it, so this is safe from a running step.
+            foreach (var schedule in _executeList)
+            {
+                if (schedule._key == key)
+                {
+                    schedule._callback = null;
+                }
+            }
         }
 
         public void ClearTask()

@@ -227,8 +227,7 @@ namespace SF2D
 				CharacterController2D characterCC = _locomotion.characterController;
 				if (characterCC != null) 
 				{
-					// Ends early only on landing while descending, unlike Jump, which ends on any
-					// grounded check.
+					// Ends early only on landing while descending, as Jump does.
 					if (d.y < 0 && characterCC.IsGrounded) {
 						return true;
 					}
@@ -279,9 +278,9 @@ namespace SF2D
 				CharacterController2D characterCC = _locomotion.characterController;
 				if (characterCC != null) 
 				{
-					// Grounded at the launch frame ends the jump immediately if the first step has
-					// not left the ground.
-					if (characterCC.IsGrounded) {
+					// Ends early only on landing while descending, so the launch frame's grounded
+					// check does not end the jump.
+					if (d.y < 0 && characterCC.IsGrounded) {
 						return true;
 					}
 				}
@@ -530,6 +529,14 @@ namespace SF2D
 				_locomotion.Move(_tempVelo*Time.fixedDeltaTime);
 
 				return false;
+			}
+
+			public override void Exit ()
+			{
+				if (_stopGravity)
+				{
+					_locomotion.gravityScale = 1;
+				}
 			}
 		}
 
