@@ -233,22 +233,8 @@ namespace SYDENOR
                 Vector3 dir = col.transform.position - sectorInfo._pos;
                 dir.y = 0;
                 ray.direction = dir.normalized;
-                int count = Physics.RaycastNonAlloc(ray, _tempRaycaseRet, sectorInfo._range, layerMask);
-                _tempRaycastRetsTrans.Clear();
-                for (int j = 0; j < count; ++j)
-                {
-                    _tempRaycastRetsTrans.Add(_tempRaycaseRet[j]);
-                }
-                AIHelper.SortByDistance(ray.origin, _tempRaycastRetsTrans);
-                int tmp = testCount;
-                for (int j = 0; j < _tempRaycastRetsTrans.Count; ++j)
-                {
-                    if (HandleHit(user, tag, _tempRaycastRetsTrans[j]))
-                    {
-                        if (--tmp <= 0)
-                            break;
-                    }
-                }
+                // Each ray handles its hits nearest first, up to testCount, as a single raycast does.
+                RaycastDetect(user, tag, ray, sectorInfo._range, layerMask, testCount);
             }
             if (debug)
             {

@@ -33,6 +33,21 @@ namespace SYDENOR
 
 
         /// <summary>
+        /// copyByMark copies only the FieldCopyMark fields; otherwise every public field.
+        /// </summary>
+        private static void CopyElement(object val, object newv, bool copyByMark)
+        {
+            if (copyByMark)
+            {
+                SReflectUtils.CopyFields(val, newv);
+            }
+            else
+            {
+                SReflectUtils.CopyPublicFields(val, newv);
+            }
+        }
+
+        /// <summary>
         /// 深拷贝
         /// </summary>
         public static List<T> DeepCopy<T>(List<T> source, bool copyByMark = false)
@@ -49,14 +64,7 @@ namespace SYDENOR
                 // Throws if T has no public parameterless constructor. A null element makes
                 // CopyPublicFields throw on obj.GetType().
                 T newv = (T)Activator.CreateInstance(typeof(T));
-                if (copyByMark)
-                {
-                    SReflectUtils.CopyFields(val, newv);
-                }
-                else
-                {
-                    SReflectUtils.CopyPublicFields(val, newv);
-                }
+                CopyElement(val, newv, copyByMark);
                 newlist.Add(newv);
             }
 
@@ -79,14 +87,7 @@ namespace SYDENOR
             {
                 T val = source[i];
                 T newv = (T)Activator.CreateInstance(typeof(T));
-                if (copyByMark)
-                {
-                    SReflectUtils.CopyFields(val, newv);
-                }
-                else
-                {
-                    SReflectUtils.CopyPublicFields(val, newv);
-                }
+                CopyElement(val, newv, copyByMark);
 
                 newlist[i] = newv;
             }
