@@ -109,6 +109,8 @@ namespace Tests
             SDebugDrawUtils.DrawSector(new SectorInfo { _dir = Vector3.forward, _range = 2, _halfRad = 0.5f });
             EngineHost.Step();
             Assert.Equal(6, mesh.vertexCount);
+            // issue 12.12: frames with fewer vertices than the last are not refused
+            Assert.DoesNotContain(Logs, l => l.Contains("Mesh.vertices is too small"));
         }
 
         [Fact] // J29

@@ -84,11 +84,12 @@ namespace Tests
             Detector.RaycastDetect(shooter, Detector.PlayerDetector, ray, 10f, ~0, 2);
             Assert.Equal(new[] { "hit Near", "hit Far" }, shooter.Calls);
 
-            // issue 8.8: each of the sector's rays reports its nearest hit first
+            // issue 8.8: each of the sector's rays reports its nearest hit first;
+            // issue 12.21: the ray towards Far stops at Near again without handling it twice
             shooter.Calls.Clear();
             var sector = new SectorInfo { _pos = Vector3.zero, _dir = Vector3.right, _range = 10f, _halfRad = Mathf.PI / 4 };
             Detector.SectorDetect(shooter, Detector.PlayerDetector, sector, ~0, 1, true);
-            Assert.Equal(new[] { "hit Near", "hit Near" }, shooter.Calls);
+            Assert.Equal(new[] { "hit Near" }, shooter.Calls);
         }
 
         static Detector2D Det2D(string name, string tag, Detector2D.DetectorType type, User user, Vector2 at)
@@ -319,6 +320,11 @@ namespace Tests
             EngineHost.RunSeconds(1.2f);
             Assert.Same(high.transform, eyes.currTarget);
             Assert.Same(high.transform, other.currTarget);
+
+            // issue 12.19: a destroyed current target gives way to one still found
+            Object.Destroy(high.gameObject);
+            EngineHost.RunSeconds(0.3f);
+            Assert.Same(low.transform, eyes.currTarget);
         }
     }
 }

@@ -51,6 +51,12 @@ namespace Tests
             Assert.True(waiting.isCompleted);
             waiting.Reset();
             Assert.False(waiting.isCompleted);
+
+            // issue 12.7: cancelled after its last action finished, before the next update
+            var finished = SActions.CreateActions(SActions.CreateActionOnce(() => { }));
+            finished.Update();
+            finished.Cancel();
+            Assert.True(finished.isCompleted);
         }
 
         [Fact] // J07
@@ -137,6 +143,17 @@ namespace Tests
             executor.ClearActions();
             Assert.Equal(new[] { true, true }, exits);
             Assert.Equal(0, executor.GetActioinCount());
+
+            // issue 13.35: a task that removes another while the parallel update runs
+            var ran = new List<string>();
+            STasks.TaskWarp removed = null;
+            executor.AddAction(STasks.CreateTask(null, () => { executor.RemoveAction(removed); return true; }, null));
+            removed = STasks.CreateTask(null, () => { ran.Add("removed"); return false; }, null);
+            executor.AddAction(removed);
+            executor.AddAction(STasks.CreateTask(null, () => true, null));
+            executor.UpdateTasks();
+            Assert.Empty(ran);
+            Assert.True(executor.IsEmpty());
         }
 
         public class Step : SMicroAction
@@ -184,6 +201,7 @@ namespace Tests
             step.frames = 9;
             actions.PushAction(step);
             actions.PushAction(pool.ObtainAction<Other>());
+            actions.PushAction(pool.ObtainAction<Step>());
             actions.UpdateActions();
             actions.RemoveAction<Step>();
             Assert.Null(actions.FindAction<Step>());
@@ -191,7 +209,8 @@ namespace Tests
             actions.ClearActions();
             Assert.Null(actions.FindAction<Other>());
             Assert.Equal("[0] \n", actions.GetSActions());
-            Assert.Equal(2, Step.Log.Count);
+            // issue 12.13: the queued step that never started does not end
+            Assert.Equal(new[] { "init " + step.GetHashCode(), "end" }, Step.Log);
         }
 
         [Fact] // J10
@@ -239,6 +258,12 @@ namespace Tests
             events.TriggerEvent("e");
             Assert.Equal(1, removed);
             Assert.Equal(2, late);
+
+            // issue 13.34: a listener that throws does not leave the event locked
+            events.AddEventListener("boom", _ => throw new System.InvalidOperationException());
+            Assert.Throws<System.InvalidOperationException>(() => events.TriggerEvent("boom"));
+            events.AddEventListener("boom", lateOne);
+            Assert.True(events.HasEventListener("boom", lateOne));
         }
 
         [Fact] // issue 8.2

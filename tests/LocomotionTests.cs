@@ -34,6 +34,13 @@ namespace Tests
             Near(new Vector3(3, 1, 0), loco.transform.position);
             Assert.Equal(new[] { true }, arrived);
             Assert.False(loco.CheckLocomotionActionRunning<Acts.ActionMoveTo>());
+
+            // issue 13.36: a move to where it already stands arrives without moving
+            var here = loco.transform.position;
+            loco.RunLocomotionAction<Acts.ActionMoveTo>().SetTargetAndVelo(here, 3f);
+            EngineHost.Run(2);
+            Assert.Equal(here, loco.transform.position);
+            Assert.False(loco.CheckLocomotionActionRunning<Acts.ActionMoveTo>());
         }
 
         [Fact] // fault 1: the flag routes like ActionMoveDirect
@@ -131,6 +138,12 @@ namespace Tests
             EngineHost.RunSeconds(1.1f);
             Near(new Vector3(0, 0.5f, 0), loco.transform.position);
             Assert.False(loco.CheckLocomotionActionRunning<Ext.MoveBezier2>());
+
+            // issue 12.23: the curve advances with the frame's deltaTime, slowed by timeScale
+            Time.timeScale = 0.5f;
+            loco.RunLocomotionAction<Ext.MoveBezier2>().SetBezier(new Vector2(1, 2.5f), new Vector2(0, 0.5f));
+            EngineHost.RunSeconds(1.1f);
+            Assert.True(loco.CheckLocomotionActionRunning<Ext.MoveBezier2>());
         }
 
         /// <summary>Time-driven moves end on the frame after their time, so they may pass by a step.</summary>
@@ -178,6 +191,9 @@ namespace Tests
             Assert.False(body.characterController.IsLeftEdge());
             Assert.False(body.characterController.IsLeftEdge(0.5f));
             Assert.True(body.characterController.IsRightEdge(1.5f));
+            // issue 12.24: a narrower capsule standing on the ground sees no edge
+            body.GetComponent<CapsuleCollider2D>().size = new Vector2(1, 2);
+            Assert.False(body.characterController.IsLeftEdge(0f));
         }
 
         [Fact]
@@ -218,6 +234,12 @@ namespace Tests
             Assert.False(body.characterController.IsCeilinged);
             Assert.Equal(0f, body.transform.position.x, 0);
             Assert.Equal(1f, body.gravityScale); // issue 8.13
+
+            // issue 13.30: an upward move removed before arriving gives gravity back
+            body.RunLocomotionAction<Locomotion2DActions.MoveToYDirect>().SetTarget(5f, 1f);
+            Assert.Equal(0f, body.gravityScale);
+            body.RemoveLocomotionAction<Locomotion2DActions.MoveToYDirect>();
+            Assert.Equal(1f, body.gravityScale);
         }
 
         [Fact] // fault 11: the platform's delta

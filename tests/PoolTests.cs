@@ -17,6 +17,7 @@ namespace Tests
 
         static SPool MakePool(string name, params (string entry, SPoolOption option)[] entries) => MakePool(name, null, entries);
 
+        /// <summary>An entry given no option is a disabled one.</summary>
         static SPool MakePool(string name, SPoolOptionTemplate template, params (string entry, SPoolOption option)[] entries)
         {
             var prefab = new GameObject("Item");
@@ -29,7 +30,8 @@ namespace Tests
                     var e = new Prefabs();
                     EngineHost.Set(e, "_prefab", prefab);
                     EngineHost.Set(e, "_name", entry);
-                    e._option = option;
+                    EngineHost.Set(e, "_enable", option != null);
+                    e._option = option ?? new SPoolOption();
                     p._prefabOptions.Add(e);
                 }
             });
@@ -54,6 +56,27 @@ namespace Tests
             Random.InitState(3);
             pool.ObtainRandom();
             Assert.Equal(3, pool["A"].ObtainCount + pool["B"].ObtainCount);
+        }
+
+        [Fact] // issue 12.6, 12.14, 13.26, 13.31
+        public void ObtainPlacesInstancesSkipsDisabledEntriesAndKeepsTheFirstPoolOfAName()
+        {
+            var pool = MakePool("P", ("Off", null), ("A", new SPoolOption()));
+            Assert.Null(pool.ObtainByIndex(0));
+            Random.InitState(1);
+            for (int i = 0; i < 6; i++) Assert.NotNull(pool.ObtainRandom());
+            Assert.Equal(6, pool["A"].ObtainCount);
+
+            var holder = new GameObject("Holder").transform;
+            holder.position = new Vector3(5, 0, 0);
+            var placed = pool["A"].Obtain(holder, new Vector3(1, 2, 3));
+            Assert.Same(holder, placed.parent);
+            Assert.Equal(new Vector3(6, 2, 3), placed.position);
+
+            var twin = MakePool("P", ("A", new SPoolOption()));
+            Object.Destroy(twin.gameObject);
+            EngineHost.Step();
+            Assert.Same(pool, SPools.GetPool("P"));
         }
 
         [Fact]

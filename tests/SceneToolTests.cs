@@ -15,17 +15,20 @@ namespace Tests
             public void OnVolumeEvent(SVolumeEvents ev, SVolume volume) => heard.Add(ev.ToString());
         }
 
-        static SVolume Volume(string name, int priority, Vector3 cellAt)
+        static SVolume Volume(string name, int priority, params Vector3[] cellsAt)
         {
             var go = new GameObject(name);
             go.SetActive(false);
             var volume = go.AddComponent<SVolume>();
             volume._priority = priority;
             go.AddComponent<VolumeListener>();
-            var cell = Box(name + "Cell", cellAt, new Vector3(2, 2, 2), trigger: true);
-            cell.AddComponent<SVolumeCell>();
-            cell.AddComponent<MeshRenderer>();
-            cell.transform.SetParent(go.transform);
+            foreach (var cellAt in cellsAt)
+            {
+                var cell = Box(name + "Cell", cellAt, new Vector3(2, 2, 2), trigger: true);
+                cell.AddComponent<SVolumeCell>();
+                cell.AddComponent<MeshRenderer>();
+                cell.transform.SetParent(go.transform);
+            }
             go.SetActive(true);
             return volume;
         }
@@ -52,6 +55,24 @@ namespace Tests
             Assert.Same(high, manager.GetPrevVolume()); // issue 8.5
             Assert.Equal(new[] { "Active", "Inactive" }, high.GetComponent<VolumeListener>().heard);
             Assert.Equal(new[] { "Active", "Inactive" }, low.GetComponent<VolumeListener>().heard);
+        }
+
+        [Fact] // issue 13.33
+        public void VolumeStaysWhileThePlayerIsInAnyOfItsCells()
+        {
+            var manager = Make<SVolumeManager>("Volumes");
+            var two = Volume("Two", 1, Vector3.zero, new Vector3(1.5f, 0, 0));
+            var player = Box("Player", new Vector3(-5, 0, 0), new Vector3(0.2f, 0.2f, 0.2f));
+            player.tag = "player";
+            EngineHost.Step();
+            player.transform.position = new Vector3(0.8f, 0, 0);
+            EngineHost.Run(2);
+            player.transform.position = new Vector3(2, 0, 0);
+            EngineHost.Run(2);
+            Assert.Same(two, manager.GetCurrVolume());
+            player.transform.position = new Vector3(9, 0, 0);
+            EngineHost.Run(2);
+            Assert.Null(manager.GetCurrVolume());
         }
 
         [Fact] // fault 12

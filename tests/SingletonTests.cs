@@ -29,6 +29,10 @@ namespace Tests
             Assert.NotNull(auto);
             Assert.Same(auto, AutoThing.Instance);
             Assert.Equal("(singleton) " + typeof(AutoThing), auto.name);
+            // issue 13.40: destroying a second component leaves the first the instance
+            Object.Destroy(new GameObject("Extra").AddComponent<AutoThing>());
+            EngineHost.Step();
+            Assert.Same(auto, AutoThing.Instance);
 
             var list = ScriptableObject.CreateInstance<SDataList>();
             foreach (var name in new[] { "sword", "shield" })
@@ -43,7 +47,17 @@ namespace Tests
             Assert.Same(list, items.data_src);
             Assert.Null(items["axe"]);
             Assert.Contains("Error: gamedata not found > axe", Logs);
+
+            // issue 13.32: collecting an extra instance leaves the singleton in place
+            var kept = Items.Instance;
+            MakeExtraItems();
+            System.GC.Collect();
+            System.GC.WaitForPendingFinalizers();
+            Assert.Same(kept, Items.Instance);
         }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        static void MakeExtraItems() => new Items();
 
         [Fact]
         public void GlobalSingletonLocksAfterDestroyAndAutoSingletonMayBeLocked()

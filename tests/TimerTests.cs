@@ -1,3 +1,4 @@
+using System.Linq;
 using SYDENOR;
 using UnityEngine;
 using Xunit;
@@ -46,8 +47,16 @@ namespace Tests
             var paused = new STimer(0.1f);
             paused.Restart();
             paused.pause = true;
+            var randPaused = new SRandTimer(0.1f, 0.1f);
+            randPaused.Restart();
+            randPaused.pause = true;
             EngineHost.RunSeconds(0.3f);
             Assert.False(paused.OverTime());
+            // issue 12.15, 12.16: the paused span does not count once resumed
+            paused.pause = false;
+            randPaused.pause = false;
+            Assert.False(paused.OverTime());
+            Assert.False(randPaused.OverTime());
 
             Time.timeScale = 0f;
             var real = new SRealTimer(0.5f);
@@ -70,6 +79,18 @@ namespace Tests
             cool.StartCoolDown();
             cool.SetReady();
             Assert.True(cool.isReady);
+
+            // issue 13.27, 13.28: a gap too big is logged once, then timing goes on from there
+            var late = new STimer(1f);
+            var lateRand = new SRandTimer(1f, 1f);
+            EngineHost.Step(10001f);
+            late.OverTime();
+            lateRand.OverTime();
+            int errors = Logs.Count(l => l.Contains("delta is too big"));
+            EngineHost.Step();
+            late.OverTime();
+            lateRand.OverTime();
+            Assert.Equal(errors, Logs.Count(l => l.Contains("delta is too big")));
         }
 
         [Fact] // issue 8.1

@@ -103,6 +103,12 @@ namespace Tests
             var parent = Box("Parent", new Vector3(1, 0, 0), new Vector3(2, 2, 2));
             Box("Part", new Vector3(4, 0, 0), Vector3.one).transform.SetParent(parent.transform);
             Assert.Equal(new Vector3(4.5f, 2, 2), SGameObjectUtils.GetBoundsSize(parent.transform));
+            // issue 12.25: an empty child away from the origin adds no size
+            var far = Box("Far", new Vector3(10, 0, 0), Vector3.one);
+            var empty = new GameObject("Empty").transform;
+            empty.position = far.transform.position;
+            empty.SetParent(far.transform);
+            Assert.Equal(Vector3.one, SGameObjectUtils.GetBoundsSize(far.transform));
             Assert.Same(parent.transform.GetChild(0).gameObject, GOSearchUtils.FindInSceneRootNode("Parent", "Part"));
         }
 
@@ -163,9 +169,13 @@ namespace Tests
             Assert.False(SceneManager.GetSceneByName("Level").isLoaded);
 
             var plugin = ScriptableObject.CreateInstance<LoaderPlugin>();
-            Make<SceneLoader>("Loader2", l => { l._initSceneIds = pairs.Take(1).ToArray(); l._loadSceneWhenAwake = true; l._plugin = plugin; });
+            var loader2 = Make<SceneLoader>("Loader2", l => { l._initSceneIds = pairs.Reverse().ToArray(); l._loadSceneWhenAwake = true; l._plugin = plugin; });
             Assert.Equal(new[] { "loadScenes", "load Level" }, plugin.calls);
             Assert.Equal(2, SceneManager.sceneCount);
+            // issue 12.18: the plugin skips "Old", which is not loaded, and still unloads "Level"
+            Object.Destroy(loader2.gameObject);
+            EngineHost.Step();
+            Assert.False(SceneManager.GetSceneByName("Level").isLoaded);
         }
 
         [Fact] // J36

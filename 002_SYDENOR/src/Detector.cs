@@ -146,6 +146,7 @@ namespace SYDENOR
         /// </summary>
         static RaycastHit[] _tempRaycaseRet = new RaycastHit[16];
         static List<RaycastHit> _tempRaycastRetsTrans = new List<RaycastHit>();
+        static List<Collider> _tempSectorHandled = new List<Collider>();
 
 
         public void SetDetectorSize(float x, float y, float z)
@@ -180,7 +181,8 @@ namespace SYDENOR
         /// <param name="layerMask"></param>
         /// <param name="testCount"></param>
         /// <param name="debug"></param>
-        public static RaycastHit? RaycastDetect(DetectorUser user, string tag, Ray ray, float shotRange, int layerMask, int testCount = 1, bool debug = false)
+        /// <param name="handled">colliders handled before; they still count toward testCount but are not handled again</param>
+        public static RaycastHit? RaycastDetect(DetectorUser user, string tag, Ray ray, float shotRange, int layerMask, int testCount = 1, bool debug = false, List<Collider> handled = null)
         {
             RaycastHit? hitRet = null;
             int count = Physics.RaycastNonAlloc(ray, _tempRaycaseRet, shotRange, layerMask);
@@ -195,8 +197,10 @@ namespace SYDENOR
             for (int i = 0; i < _tempRaycastRetsTrans.Count; ++i)
             {
                 var hitInfo = _tempRaycastRetsTrans[i];
-                if (HandleHit(user, tag, hitInfo))
+                bool handledBefore = handled != null && handled.Contains(hitInfo.collider);
+                if (handledBefore || HandleHit(user, tag, hitInfo))
                 {
+                    if (!handledBefore) handled?.Add(hitInfo.collider);
                     hitRet = hitInfo;
                     if (--testCount <= 0)
                         break;
@@ -225,6 +229,7 @@ namespace SYDENOR
         public static void SectorDetect(DetectorUser user, string tag, SectorInfo sectorInfo, int layerMask, int testCount = 1, bool debug = false)
         {
             List<Collider> cols = SSectorUtils.OverlapSector(sectorInfo, layerMask);
+            _tempSectorHandled.Clear();
             for (int i = 0; i < cols.Count; ++i)
             {
                 Collider col = cols[i];
@@ -233,8 +238,9 @@ namespace SYDENOR
                 Vector3 dir = col.transform.position - sectorInfo._pos;
                 dir.y = 0;
                 ray.direction = dir.normalized;
-                // Each ray handles its hits nearest first, up to testCount, as a single raycast does.
-                RaycastDetect(user, tag, ray, sectorInfo._range, layerMask, testCount);
+                // Each ray handles its hits nearest first, up to testCount, as a single raycast does;
+                // a collider an earlier ray handled stops it again but is not handled twice.
+                RaycastDetect(user, tag, ray, sectorInfo._range, layerMask, testCount, false, _tempSectorHandled);
             }
             if (debug)
             {

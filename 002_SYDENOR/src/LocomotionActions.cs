@@ -94,8 +94,8 @@ namespace SYDENOR {
 
             /// <summary>
             /// Duration is dist / velo, for example 6 units at 3 per second gives a 2 second timer.
-            /// Target equal to the current position or velo of zero makes these divisions yield
-            /// non-finite values.
+            /// Target equal to the current position gives no movement and arrives on the first
+            /// update; velo of zero gives an endless timer.
             /// </summary>
             public LocomotionActions.ActionMoveTo SetTargetAndVelo(Vector3 target, float velo, bool stopPathFind = true,
                 Action<bool> arrivedCallback = null, bool change_direct = true) {
@@ -112,7 +112,7 @@ namespace SYDENOR {
 
                 Vector3 distV = target - targetTrans.position;
                 float dist = distV.magnitude;
-                Vector3 movDir = distV / dist;
+                Vector3 movDir = dist > 0 ? distV / dist : Vector3.zero;
                 float time = dist / velo;
                 _timer.interval = time;
                 _timer.Restart();
@@ -506,8 +506,8 @@ namespace SYDENOR {
 
             public override bool Action() {
                 if(_timer.overTime) { //开始时的变更不易过大
-                    // Adds half the gravity value per frame, not scaled by deltaTime, so the
-                    // acceleration depends on frame rate.
+                    // The timer fires every 0.5 seconds and each time adds half the gravity value,
+                    // so the speed grows by the gravity value per second whatever the frame rate.
                     _veloY += _gravity * 0.5f;
                 }
                 if(_veloY < _maxVeloY) {

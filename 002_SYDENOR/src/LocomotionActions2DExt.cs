@@ -224,9 +224,9 @@ namespace SYDENOR {
 
             public override bool Action() {
                 if(_bezier2 != null) {
-                    // Advances by fixedDeltaTime even though it runs from Update, so the speed
-                    // along the curve is independent of frame rate.
-                    Vector3 nextPoint = _bezier2.GetNextPoint(Time.fixedDeltaTime * _timeScale);
+                    // Advances by deltaTime, since it runs from Update, so the speed along the
+                    // curve is independent of frame rate.
+                    Vector3 nextPoint = _bezier2.GetNextPoint(Time.deltaTime * _timeScale);
                     _locomotion.targetTrans.position = nextPoint;
 
                     if(_stopTime >= 0) {

@@ -95,8 +95,8 @@ namespace SYDENOR {
         }
 
         /// <summary>
-        /// An action already running is ended, so its callbacks fire, and is not queued again; a
-        /// second add of a running action therefore stops it.
+        /// An action already running is ended, so its callbacks fire, and is not queued again; it
+        /// stays in the list, so the setter called next starts its new run.
         /// </summary>
         public bool AddLocomotionAction(LocomotionBase.LocomotionAction action,
             bool forceAdd = false) {

@@ -85,7 +85,8 @@ namespace SYDENOR
 
         /// <summary>
         /// Same flow as Objects.Obtain: the newest free instance, else grow by _perloadCount, else
-        /// the oldest obtained one under FIFO, else null.
+        /// the oldest obtained one under FIFO, else null. The instance goes under parent, if one
+        /// is given, and is placed at localPos.
         /// </summary>
         public Transform Obtain(Transform parent = null, Vector3 localPos = default)
         {
@@ -103,7 +104,7 @@ namespace SYDENOR
                 if (!result)
                 {
                     // The oldest instance is moved to the end and handed out again without being
-                    // reparented or toggled; only the callbacks run.
+                    // toggled; only the callbacks run before it is placed.
                     if (_option._limitFIFO)
                     {
                         //先进先出
@@ -113,6 +114,7 @@ namespace SYDENOR
 
                         _onBackCallback?.Invoke(trans);
                         _onObtainCallback?.Invoke(trans);
+                        _place(trans, parent, localPos);
                         return trans;
                     }
 
@@ -122,7 +124,17 @@ namespace SYDENOR
             }
 
             trans = _handleObtain(lastIndex);
+            _place(trans, parent, localPos);
             return trans;
+        }
+
+        private static void _place(Transform trans, Transform parent, Vector3 localPos)
+        {
+            if (parent != null)
+            {
+                trans.SetParent(parent);
+            }
+            trans.localPosition = localPos;
         }
 
         /// <summary>

@@ -60,14 +60,15 @@ namespace SYDENOR
 
 
             /// <summary>
-            /// Once the chain is finished, _currIndex can equal _actions.Length, but _isCompleted
-            /// guards that. An unfinished chain with an empty array would index out of range.
+            /// After the last action finishes, _currIndex equals _actions.Length until the next
+            /// Update; no action is in progress then, so only the chain is marked completed.
             /// </summary>
             public void Cancel()
             {
                 if (!_isCompleted)
                 {
-                    _actions[_currIndex].cancel();
+                    if (_currIndex < _actions.Length)
+                        _actions[_currIndex].cancel();
                     _isCompleted = true;
                 }
             }

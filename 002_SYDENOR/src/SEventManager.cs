@@ -192,24 +192,33 @@ namespace SYDENOR
 			{
 				// While this is set, adds and removes on this event are queued and applied by
 				// updateTempList after both loops, so neither collection changes while it is being
-				// iterated.
+				// iterated. A nested firing of the same event leaves that to the outermost one, and
+				// a listener that throws still lets it happen.
+				bool outer = !_lock;
 				_lock = true;
-				
-				// Plain listeners run newest first, then keyed ones in dictionary order.
-				for (int i=_events.Count-1; i>=0; i--) {
-					_events [i] (args);
-				}
-				
-				if(_eventsMap != null)
+				try
 				{
-					foreach(KeyValuePair<string, Action<object[]>> kp in _eventsMap )
+					// Plain listeners run newest first, then keyed ones in dictionary order.
+					for (int i=_events.Count-1; i>=0; i--) {
+						_events [i] (args);
+					}
+					
+					if(_eventsMap != null)
 					{
-						kp.Value(args);
+						foreach(KeyValuePair<string, Action<object[]>> kp in _eventsMap )
+						{
+							kp.Value(args);
+						}
 					}
 				}
-				
-				_lock = false;
-				updateTempList();
+				finally
+				{
+					if (outer)
+					{
+						_lock = false;
+						updateTempList();
+					}
+				}
 			}
 			
 			internal void addEventListener(Action<object[]> action, string key)
@@ -260,7 +269,9 @@ namespace SYDENOR
 			{
 				if(_lock == true)
 				{
-					addTempDeleteList(action);
+					// Removing a listener queued for adding in this same firing cancels that add.
+					if (!_tempAddList.Remove(action))
+						addTempDeleteList(action);
 				}
 				else
 				{
@@ -271,7 +282,16 @@ namespace SYDENOR
 			internal void removeEventListener(string key)
 			{
 				if(_lock == true)
+				{
+					// A key queued for adding in this same firing is dropped from the queue too.
+					int queued = _temp_key_add_key_list.IndexOf(key);
+					if (queued >= 0)
+					{
+						_temp_key_add_key_list.RemoveAt(queued);
+						_temp_key_add_action_list.RemoveAt(queued);
+					}
 					addTempDeleteList(key);
+				}
 				else
 				{
 					if(_eventsMap != null)

@@ -402,9 +402,9 @@ namespace SYDENOR
         {
             using (FileStream file = File.Create(path))
             {
-                // Encoding.Default varies by runtime and platform, while File.OpenText in the
-                // reader below decodes UTF-8, so non-ASCII text may not survive a round trip.
-                byte[] data = System.Text.Encoding.Default.GetBytes(stringInfo);
+                // UTF-8, which File.OpenText in the reader below decodes, so non-ASCII text
+                // survives a round trip.
+                byte[] data = System.Text.Encoding.UTF8.GetBytes(stringInfo);
                 file.Write(data, 0, data.Length);
                 file.Close();
             }

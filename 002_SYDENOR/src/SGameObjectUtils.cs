@@ -11,12 +11,12 @@ namespace SYDENOR
 		}
 
 		/// <summary>
-		/// Starts from an empty bounds at the origin, so the result always includes the origin when
-		/// it is merged with child bounds.
+		/// Starts from an empty bounds at the object's own position, so an object with neither
+		/// collider nor renderer counts as that point when it is merged with the others.
 		/// </summary>
 		public static Bounds GetBounds(Transform trans)
 		{
-			Bounds bounds = new Bounds ();
+			Bounds bounds = new Bounds (trans.position, Vector3.zero);
 			Collider col = trans.GetComponent<Collider> ();
 			if (col != null)
 			{

@@ -255,8 +255,9 @@ namespace SYDENOR
             else
             {
                 _meshRenderer.enabled = true;
-                // Vertices are set before indices because the indices must point inside the vertex
-                // count.
+                // The mesh is cleared first, since last frame's indices may point past this
+                // frame's vertex count; vertices are then set before the indices that use them.
+                _mesh.Clear();
                 _mesh.vertices = _pointBatch.ToArray();
                 _mesh.colors = _colorBatch.ToArray();
                 _mesh.SetIndices(_indexBatch.ToArray(), MeshTopology.Lines, 0);

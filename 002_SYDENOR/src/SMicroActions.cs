@@ -62,13 +62,14 @@ namespace SYDENOR
                     return;
                 }
 
-                // Every action of type T is removed, not just the first one found.
+                // Every action of type T is removed, not just the first one found. As in clearPass,
+                // _reset ends only an action that has started, cancels it and clears its flags.
                 for (int i = _list.Count - 1; i >= 0; i--)
                 {
                     var action = _list[i];
                     if (action is T)
                     {
-                        action.End();
+                        action._reset();
                         _list.RemoveAt(i);
 
                         // 回收

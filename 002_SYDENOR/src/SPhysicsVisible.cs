@@ -115,9 +115,9 @@ namespace SYDENOR
             }
             else if (_sphere_collider != null)
             {
-                // The center is added without rotation or scale, so rotated or scaled spheres
-                // appear offset.
-                Gizmos.DrawWireSphere(transform.position + _sphere_collider.center, _sphere_collider.radius);
+                // The center is local, so it is turned and scaled with the object; the radius is
+                // not scaled.
+                Gizmos.DrawWireSphere(transform.TransformPoint(_sphere_collider.center), _sphere_collider.radius);
 
                 if (_show_direct)
                 {

@@ -63,9 +63,8 @@ namespace SYDENOR
 
             Gizmos.color = SColor.GetColor(_color);
 
-            // The offset is scaled but not rotated, so a rotated object with a non-zero offset
-            // draws its outline displaced from the collider.
-            Vector3 pos = transform.position + Vector3.Scale(_collider.offset, transform.lossyScale);
+            // The offset is scaled and then rotated with the object, as the collider is.
+            Vector3 pos = transform.position + transform.rotation * Vector3.Scale(_collider.offset, transform.lossyScale);
             
             // For example, size (2,1) at scale (3,1) gives half extents (3,0.5) after halving.
             Vector3 size = Vector3.Scale(_collider.size, transform.lossyScale);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 using UnityEngine.Serialization;
@@ -94,11 +95,12 @@ namespace SYDENOR
 
         public Transform ObtainRandom()
         {
-            int count = _prefabOptions.Count;
-            // Integer Random.Range excludes the upper bound, so any index in the list can be
+            // Picks among the registered entries only, so disabled ones are never chosen.
+            int count = _prefabsMap.Count;
+            // Integer Random.Range excludes the upper bound, so any registered entry can be
             // picked.
             int randomIndex = Random.Range(0, count);
-            var options = _prefabOptions[randomIndex];
+            var options = _prefabsMap.Values.ElementAt(randomIndex);
             Transform trans = this[options.Name].Obtain();
             return trans;
         }
@@ -108,9 +110,16 @@ namespace SYDENOR
             return _prefabOptions.Count;
         }
 
+        /// <summary>
+        /// A disabled entry has nothing to give, so its index returns null.
+        /// </summary>
         public Transform ObtainByIndex(int index)
         {
             var options = _prefabOptions[index];
+            if (!options.Enable)
+            {
+                return null;
+            }
             Transform trans = this[options.Name].Obtain();
             return trans;
         }

@@ -46,11 +46,15 @@ namespace SYDENOR
 
         /// <summary>
         /// Removal goes by the current PoolName, so the name must not change after registration.
+        /// Only the registered pool removes the entry; a rejected duplicate leaves it.
         /// </summary>
         public static void RemovePool(SPool pool)
         {
             string key = pool.PoolName;
-            Pools.Remove(key);
+            if (GetPool(key) == pool)
+            {
+                Pools.Remove(key);
+            }
         }
 
         /// <summary>
@@ -102,7 +106,10 @@ namespace SYDENOR
         public static void RemoveObjectPool(SObjectPool pool)
         {
             string key = pool.PoolName;
-            ObjectPools.Remove(key);
+            if (ObjectPools.TryGetValue(key, out var registered) && registered == pool)
+            {
+                ObjectPools.Remove(key);
+            }
         }
     }
 }

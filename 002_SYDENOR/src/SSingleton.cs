@@ -21,13 +21,16 @@ namespace SYDENOR
         }
 
         /// <summary>
-        /// The finalizer runs on the GC thread and clears the shared static for every instance of
-        /// this type.
+        /// The finalizer runs on the GC thread; only the registered instance clears the shared
+        /// static, so collecting an extra instance leaves the singleton in place.
         /// </summary>
         ~PureSingleton()
         {
-            _instance.SingletonDestroy();
-            _instance = default(T);
+            if (ReferenceEquals(_instance, this))
+            {
+                _instance.SingletonDestroy();
+                _instance = default(T);
+            }
         }
     }
 
@@ -152,12 +155,15 @@ namespace SYDENOR
         }
 
         /// <summary>
-        /// Any instance being destroyed clears the static, including a duplicate.
+        /// Only the registered instance clears the static, so destroying a duplicate leaves it.
         /// </summary>
         void OnDestroy()
         {
             SingletonDestroy();
-            _instance = default(T);
+            if (_instance == this)
+            {
+                _instance = default(T);
+            }
         }
     }
 

@@ -201,24 +201,25 @@ public class STasks
                 {
                     if (_copyTasks[0].callUpdate())
                     {
-                        _currTasks.RemoveAt(0);
+                        _currTasks.Remove(_copyTasks[0]);
                     }
                 }
             }
             else
             {
-                // index counts the tasks kept so far, so a finished task sits at index - 1 in the
-                // live list. With A, B, C and B finishing, index reaches 2 at B, drops to 1, and
-                // RemoveAt(1) removes B.
-                int index = 0;
+                // A finished task is removed by reference, since callbacks may have removed or
+                // cleared other tasks from the live list; a task removed that way earlier in this
+                // update is not updated again.
                 for (int i = 0; i < cur_task_count; ++i)
                 {
                     TaskBase task = _copyTasks[i];
-                    index++;
+                    if (task._currExecutor != this)
+                    {
+                        continue;
+                    }
                     if (task.callUpdate())
                     {
-                        index--;
-                        _currTasks.RemoveAt(index);
+                        _currTasks.Remove(task);
                     }
                 }
             }

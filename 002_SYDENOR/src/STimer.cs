@@ -6,6 +6,9 @@ namespace SYDENOR
     public class STimer
     {
         private bool _pauseFlag = false;
+        /// <summary>
+        /// Resuming measures from now, so the paused span does not count as elapsed.
+        /// </summary>
         public bool pause
         {
             get
@@ -14,6 +17,10 @@ namespace SYDENOR
             }
             set
             {
+                if (_pauseFlag && !value)
+                {
+                    _prevTime = Time.unscaledTime;
+                }
                 _pauseFlag = value;
             }
         }
@@ -148,10 +155,11 @@ namespace SYDENOR
             var current = Time.unscaledTime;
             var delta = current - _prevTime;
             // A gap over 10000 seconds is logged and replaced by one frame's deltaTime, and
-            // _prevTime is left unchanged.
+            // measuring goes on from now.
             if (delta > 10000)
             {
                 SLog.Error("STimer", "delta is too big (delta = " + delta + ")");
+                this._prevTime = current;
                 return Time.deltaTime;
             }
             this._prevTime = current;

@@ -23,6 +23,9 @@ namespace SYDENOR
 
         private SVolumeReceiver _receiver;
 
+        // Cells the trigger object is inside right now.
+        private int _enteredCells;
+
         /// <summary>
         /// Collects cells from inactive children too, so cells enabled later still report to this
         /// volume. Each cell's back-reference must be set before its trigger callbacks run, or they
@@ -47,15 +50,19 @@ namespace SYDENOR
         /// </summary>
         public void trigger_cell_enter()
         {
+            _enteredCells++;
             SSingleton<SVolumeManager>.Instance.TriggerEnterVolume(this);
         }
 
         /// <summary>
-        /// Any single cell exit removes the volume from the queue, even while the player is still
-        /// inside another of its cells.
+        /// The volume leaves the queue only when the last cell the player was inside is exited.
         /// </summary>
         public void trigger_cell_exit()
         {
+            if (--_enteredCells > 0)
+            {
+                return;
+            }
             SSingleton<SVolumeManager>.Instance.TriggerExitVolume(this);
         }
         

@@ -46,8 +46,8 @@ namespace SYDENOR
         private void OnDestroy()
         {
             SceneLoaderDestroy();
-            // Every listed scene is unloaded, including ones flagged not to load; the loaded check
-            // happens only when there is no plugin.
+            // Every listed scene is unloaded, including ones flagged not to load; one that is not
+            // loaded is skipped.
             for (int i = 0; i < _initSceneIds.Length; ++i)
             {
                 var s = UnityEngine.SceneManagement.SceneManager.GetSceneByName(_initSceneIds[i]._sceneId);

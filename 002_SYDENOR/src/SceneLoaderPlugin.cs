@@ -17,7 +17,11 @@ namespace SYDENOR
         }
         public virtual void UnloadScenePlaying(Scene scene, string[] args)
         {
-            // Unlike SceneLoader's own fallback, this does not check isLoaded first.
+            // As in SceneLoader's own fallback, a scene that is not loaded is skipped.
+            if (!scene.isLoaded)
+            {
+                return;
+            }
             UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync(scene);
         }
 

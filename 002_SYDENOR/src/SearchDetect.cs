@@ -374,8 +374,10 @@ namespace SYDENOR
                                 }
 
 
+                                // A current target that has left the list, drained or destroyed,
+                                // is replaced like a missing one.
                                 FocusTarget maxCareTarget = _currTarget;
-                                if (_requireChangeTargetFlag || maxCareTarget == null)
+                                if (_requireChangeTargetFlag || maxCareTarget == null || !_list.Contains(maxCareTarget))
                                 {
                                     _requireChangeTargetFlag = false;
                                     maxCareTarget = SelectRandomTarget(_tempFoundList);

@@ -121,13 +121,20 @@ namespace UnityEngine
     public class Mesh : Object
     {
         int[] _indices = new int[0];
-        public Vector3[] vertices { get; set; } = new Vector3[0];
+        Vector3[] _vertices = new Vector3[0];
+        /// <summary>As in Unity, fewer vertices than the current indices use are refused with an error.</summary>
+        public Vector3[] vertices
+        {
+            get => _vertices;
+            set { if (Array.Exists(_indices, i => i >= value.Length)) Debug.LogError("Mesh.vertices is too small."); else _vertices = value; }
+        }
         public Color[] colors { get; set; } = new Color[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
         public int[] triangles { get => _indices; set => _indices = value; }
         public int vertexCount => vertices.Length;
         public void SetIndices(int[] indices, MeshTopology topology, int submesh) => _indices = indices;
         public int[] GetIndices(int submesh) => _indices;
+        public void Clear() { _vertices = new Vector3[0]; colors = new Color[0]; uv = new Vector2[0]; _indices = new int[0]; }
     }
 
     public class MeshFilter : Component { public Mesh mesh; }

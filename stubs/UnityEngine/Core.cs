@@ -33,6 +33,7 @@ namespace UnityEngine.SceneManagement
 
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
+            if (scene.data == null) throw new ArgumentException("Scene to unload is invalid");
             if (scene.isLoaded) Engine.Unload(scene.data);
             return new AsyncOperation();
         }

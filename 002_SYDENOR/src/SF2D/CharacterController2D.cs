@@ -78,9 +78,10 @@ namespace SF2D{
             // and distance 0.1 this is 0.5 + 0.2 = 0.7. Requires a CapsuleCollider2D on this
             // object.
             var rayDis = _capsuleCollider.size.x * 0.5f + _groundedRaycastDistance * 2;
-            // The ray starts one unit above the body position, shifted sideways by offset. If it
-            // hits nothing within rayDis, that side counts as an edge.
-            var hitCount = Physics2D.Raycast(_rigidBody.position + Vector2.up + new Vector2(-offset, 0), Vector2.down, _contactFilter, m_HitBuffer, rayDis);
+            // The ray starts at the centre of the capsule's bottom circle, as the bottom check's
+            // rays do, shifted sideways by offset, so it reaches 2 * distance below the capsule.
+            // If it hits nothing within rayDis, that side counts as an edge.
+            var hitCount = Physics2D.Raycast(_rigidBody.position + _capsuleCollider.offset + Vector2.down * (_capsuleCollider.size.y * 0.5f - _capsuleCollider.size.x * 0.5f) + new Vector2(-offset, 0), Vector2.down, _contactFilter, m_HitBuffer, rayDis);
             if (hitCount <= 0)
             {
                 return true;
@@ -97,7 +98,7 @@ namespace SF2D{
         public bool IsRightEdge(float offset)
         {
             var rayDis = _capsuleCollider.size.x * 0.5f + _groundedRaycastDistance * 2;
-            var hitCount = Physics2D.Raycast(_rigidBody.position + Vector2.up + new Vector2(offset, 0), Vector2.down, _contactFilter, m_HitBuffer, rayDis);
+            var hitCount = Physics2D.Raycast(_rigidBody.position + _capsuleCollider.offset + Vector2.down * (_capsuleCollider.size.y * 0.5f - _capsuleCollider.size.x * 0.5f) + new Vector2(offset, 0), Vector2.down, _contactFilter, m_HitBuffer, rayDis);
             if (hitCount <= 0)
             {
                 return true;

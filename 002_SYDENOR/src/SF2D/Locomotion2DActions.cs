@@ -462,7 +462,8 @@ namespace SF2D
 				{
 					if (_locomotion.targetTrans.position.y > _targetY)
                     {
-						// Restores gravity at arrival, since this class has no Exit override.
+						// Restores gravity at arrival; Exit does it too when the move is removed
+						// before arriving.
 						if (_stopGravity)
 						{
 							_locomotion.gravityScale = 1;
@@ -488,6 +489,14 @@ namespace SF2D
 
 				return false;
 			}
+
+			public override void Exit ()
+			{
+				if (_stopGravity)
+				{
+					_locomotion.gravityScale = 1;
+				}
+			}
 		}
 
 		public class MoveToDirect : Locomotion2DBase.Locomotion2DAction
@@ -502,7 +511,8 @@ namespace SF2D
 				_targetPos = targetPos;
 				Vector2 deltaVelo = targetPos - (Vector2)_locomotion.targetTrans.position;
 				float mag = deltaVelo.magnitude;
-				// Division by zero when already at targetPos gives NaN velocity.
+				// Division by zero when already at targetPos gives NaN velocity, which is never
+				// used: the zero travel time below ends the move on its first update.
 				_tempVelo = deltaVelo/mag * velo;
 
 				_stopGravity = stopGravity;
