@@ -46,12 +46,15 @@ namespace SYDENOR
         private void OnDestroy()
         {
             SceneLoaderDestroy();
-            // Every listed scene is unloaded, including ones flagged not to load; one that is not
-            // loaded is skipped.
+            // Every listed scene is unloaded, including ones flagged not to load; as in loadScenes,
+            // one that is not loaded is skipped, so neither the plugin nor the fallback gets it.
             for (int i = 0; i < _initSceneIds.Length; ++i)
             {
                 var s = UnityEngine.SceneManagement.SceneManager.GetSceneByName(_initSceneIds[i]._sceneId);
-                UnloadScenePlaying(s, _stringArgs);
+                if (s.isLoaded)
+                {
+                    UnloadScenePlaying(s, _stringArgs);
+                }
             }
         }
 

@@ -17,11 +17,7 @@ namespace SYDENOR
         }
         public virtual void UnloadScenePlaying(Scene scene, string[] args)
         {
-            // As in SceneLoader's own fallback, a scene that is not loaded is skipped.
-            if (!scene.isLoaded)
-            {
-                return;
-            }
+            // Unlike SceneLoader's own fallback, this does not check isLoaded first.
             UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync(scene);
         }
 
