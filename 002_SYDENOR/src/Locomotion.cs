@@ -90,8 +90,7 @@ namespace SYDENOR {
                 sb.Append(t.Name).Append(", ");
             }
             sb.Append('\n');
-            string baseStr = base.GetStateString();
-            sb.Append(baseStr);
+            sb.Append(base.GetStateString());
             return sb.ToString();
         }
     }

@@ -81,14 +81,13 @@ namespace SYDENOR
                         {
                             _temp_type = SReflectUtils.GetUnityType(_argString);
                         }
-                        var type = _temp_type;
-                        if (type == null)
+                        if (_temp_type == null)
                         {
                             suc = false;
                         }
                         else
                         {
-                            if (target.GetComponent(type) == null)
+                            if (target.GetComponent(_temp_type) == null)
                             {
                                 suc = false;
                             }
@@ -99,14 +98,13 @@ namespace SYDENOR
                         {
                             _temp_type = SReflectUtils.GetUnityUIType(_argString);
                         }
-                        var type2 = _temp_type;
-                        if (type2 == null)
+                        if (_temp_type == null)
                         {
                             suc = false;
                         }
                         else
                         {
-                            if (target.GetComponent(type2) == null)
+                            if (target.GetComponent(_temp_type) == null)
                             {
                                 suc = false;
                             }
@@ -126,15 +124,14 @@ namespace SYDENOR
                                 _temp_type = SReflectUtils.GetTypeFromAssembly(_argString_Assembly, _argString);
                             }
                         }
-                        var type3 = _temp_type;
-                        if (type3 == null)
+                        if (_temp_type == null)
                         {
                             suc = false;
                         }
                         else
                         {
 
-                            if (target.GetComponent(type3) == null)
+                            if (target.GetComponent(_temp_type) == null)
                             {
                                 suc = false;
                             }

@@ -84,8 +84,7 @@ namespace SYDENOR
             var keys = cmds._cmdMap.Keys;
             foreach (var k in keys)
             {
-                var cmd = k;
-                sb.Append("  > " + cmd + "\n");
+                sb.Append("  > " + k + "\n");
             }
             return sb.ToString();
         }

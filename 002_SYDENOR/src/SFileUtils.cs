@@ -18,8 +18,7 @@ namespace SYDENOR
         /// </summary>
         public static DirectoryInfo OpenDirectory(string path)
         {
-            DirectoryInfo temp = new DirectoryInfo(path);
-            return temp;
+            return new DirectoryInfo(path);
         }
 
         // Resources 相對路徑
@@ -28,14 +27,12 @@ namespace SYDENOR
             // The path is taken relative to the working directory, which in the editor is the
             // project root, so "Assets/Resources/" is prefixed; "UI/Icons" becomes
             // "Assets/Resources/UI/Icons".
-            DirectoryInfo temp = new DirectoryInfo(@"Assets/Resources/" + path);
-            return temp;
+            return new DirectoryInfo(@"Assets/Resources/" + path);
         }
 
         public static FileInfo OpenFile(string path)
         {
-            FileInfo _file = new FileInfo(path);
-            return _file;
+            return new FileInfo(path);
         }
 
         public static bool FileExists(string path)
@@ -110,8 +107,7 @@ namespace SYDENOR
             // "c"; with no separator the index is -1 and the whole string is returned.
             last_edge = Math.Max(last_edge, last_edge2);
 
-            string directory_name = directory_path.Substring(last_edge + 1);
-            return directory_name;
+            return directory_path.Substring(last_edge + 1);
         }
 
         /// <summary>
@@ -125,8 +121,7 @@ namespace SYDENOR
             int last_edge2 = directory_path.LastIndexOf("\\", start_index);
             last_edge = Math.Max(last_edge, last_edge2);
 
-            string directory_name = directory_path.Substring(last_edge + 1);
-            return directory_name;
+            return directory_path.Substring(last_edge + 1);
         }
 
         /// <summary>

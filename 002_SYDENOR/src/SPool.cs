@@ -101,8 +101,7 @@ namespace SYDENOR
             // picked.
             int randomIndex = Random.Range(0, count);
             var options = _prefabsMap.Values.ElementAt(randomIndex);
-            Transform trans = this[options.Name].Obtain();
-            return trans;
+            return this[options.Name].Obtain();
         }
 
         public int GetPrefabsCount()
@@ -120,14 +119,12 @@ namespace SYDENOR
             {
                 return null;
             }
-            Transform trans = this[options.Name].Obtain();
-            return trans;
+            return this[options.Name].Obtain();
         }
 
         public Transform Obtain(string prefab)
         {
-            Transform trans = this[prefab].Obtain();
-            return trans;
+            return this[prefab].Obtain();
         }
 
         public void Back(Transform trans, string prefab)

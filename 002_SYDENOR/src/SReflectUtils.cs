@@ -86,8 +86,7 @@ namespace SYDENOR
                 return default(T);
             }
 
-            T val = (T)fieldInfo.GetValue(obj);
-            return val;
+            return (T)fieldInfo.GetValue(obj);
         }
 
         /// <summary>

@@ -110,12 +110,7 @@ namespace SYDENOR
         {
             // Priorities are cast to int after subtracting, so a difference below 1 counts as
             // equal.
-            var diff = (int)(a._prioprity - b._prioprity);
-            if (diff == 0)
-            {
-                return 0;
-            }
-            return diff;
+            return (int)(a._prioprity - b._prioprity);
         }
 
         /// <summary>

@@ -65,16 +65,13 @@ namespace SYDENOR
                     switch (ranVal)
                     {
                         case 0:
-                            var val = pool.Obtain<TestClass_1>();
-                            temp.Add(val);
+                            temp.Add(pool.Obtain<TestClass_1>());
                             break;
                         case 1:
-                            var val1 = pool.Obtain<TestClass_2>();
-                            temp.Add(val1);
+                            temp.Add(pool.Obtain<TestClass_2>());
                             break;
                         case 2:
-                            var val2 = pool.Obtain<TestClass_3>();
-                            temp.Add(val2);
+                            temp.Add(pool.Obtain<TestClass_3>());
                             break;
                     }
                     SLog.Print(SPools.DumpState(SPools.DumpStateType.Object));

@@ -113,8 +113,7 @@ namespace SF2D{
                 sb.Append(t.Name).Append(", ");
             }
             sb.Append("\n");
-            var str = base.GetStateString();
-            sb.Append(str);
+            sb.Append(base.GetStateString());
             return sb.ToString();
 
         }
