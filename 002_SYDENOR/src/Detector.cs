@@ -50,7 +50,7 @@ namespace SYDENOR
         {
             if (!HideDebugCube && _debugCube == null && _debugPrefab != null)
             {
-                _debugCube = GameObject.Instantiate(_debugPrefab) as GameObject;
+                _debugCube = GameObject.Instantiate(_debugPrefab);
                 _debugCube.transform.parent = this.transform;
                 _debugCube.transform.localPosition = new Vector3(0, 0, 0);
                 _debugCube.SetActive(_detectorActive);
@@ -169,7 +169,7 @@ namespace SYDENOR
         public void SetDetectorSize(Vector3 size)
         {
             _boxCollider.size = size;
-            if (_debugCube != null) _debugCube.transform.transform.localScale = size;
+            if (_debugCube != null) _debugCube.transform.localScale = size;
         }
 
         /// <summary>

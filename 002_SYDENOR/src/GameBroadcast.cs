@@ -12,10 +12,10 @@ namespace SYDENOR
         /// These are shared static instances. Each Get call rewrites the same object, so a checker
         /// or sender must be used before the next Get of the same kind.
         /// </summary>
-        static GameBroadcast.BoxGOChecker _boxGOChecker = new GameBroadcast.BoxGOChecker();
-        static GameBroadcast.SphereGOChecker _sphereGOChecker = new GameBroadcast.SphereGOChecker();
-        static GameBroadcast.MessageGOSender _msgGOSender = new GameBroadcast.MessageGOSender();
-        static GameBroadcast.CustomMessageGOSender _customMsgGOSender = new GameBroadcast.CustomMessageGOSender();
+        static BoxGOChecker _boxGOChecker = new BoxGOChecker();
+        static SphereGOChecker _sphereGOChecker = new SphereGOChecker();
+        static MessageGOSender _msgGOSender = new MessageGOSender();
+        static CustomMessageGOSender _customMsgGOSender = new CustomMessageGOSender();
         /// <summary>
         /// This one 64-slot buffer serves every query. Hits beyond 64 are dropped, and a broadcast
         /// started from inside a sender overwrites the buffer mid-loop.

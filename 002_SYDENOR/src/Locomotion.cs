@@ -18,7 +18,7 @@ namespace SYDENOR {
             Type type = typeof(T);
             _actionMap.TryGetValue(type, out action);
             if(action == null) {
-                action = (LocomotionAction) (Activator.CreateInstance(type) as T);
+                action = Activator.CreateInstance(type) as T;
                 _actionMap.Add(type, action);
             }
             return(T) action;
@@ -34,7 +34,7 @@ namespace SYDENOR {
             Type type = typeof(T);
             _actionMap.TryGetValue(type, out action);
             if(action == null) {
-                action = (LocomotionAction) (Activator.CreateInstance(type) as T);
+                action = Activator.CreateInstance(type) as T;
                 _actionMap.Add(type, action);
             }
             AddLocomotionAction(action, forceAdd);

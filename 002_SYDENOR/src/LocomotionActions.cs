@@ -86,7 +86,7 @@ namespace SYDENOR {
 
             public float _lerpRate;
 
-            public LocomotionActions.ActionMoveTo SetRotate(bool rotateFlag, float lerpRate) {
+            public ActionMoveTo SetRotate(bool rotateFlag, float lerpRate) {
                 _rotateFlag = rotateFlag;
                 _lerpRate = lerpRate;
                 return this;
@@ -97,7 +97,7 @@ namespace SYDENOR {
             /// Target equal to the current position gives no movement and arrives on the first
             /// update; velo of zero gives an endless timer.
             /// </summary>
-            public LocomotionActions.ActionMoveTo SetTargetAndVelo(Vector3 target, float velo, bool stopPathFind = true,
+            public ActionMoveTo SetTargetAndVelo(Vector3 target, float velo, bool stopPathFind = true,
                 Action<bool> arrivedCallback = null, bool change_direct = true) {
                 _arrivedCallback = arrivedCallback;
                 _stopPathFind = stopPathFind;
@@ -184,7 +184,7 @@ namespace SYDENOR {
             /// Y is zeroed so the move stays on the XZ plane. A negative time pauses the timer, so
             /// the action runs until removed.
             /// </summary>
-            public LocomotionActions.ActionMoveDirect SetVeloXZ(Vector3 velo, bool stopPathFind = false, float time = -1) {
+            public ActionMoveDirect SetVeloXZ(Vector3 velo, bool stopPathFind = false, float time = -1) {
                 _stopPathFind = stopPathFind;
                 if(_stopPathFind) {
                     var agent = _locomotion.navMeshAgent;
@@ -249,7 +249,7 @@ namespace SYDENOR {
             float _targetRotateSpeed;
             float _eulerY;
 
-            public LocomotionActions.ActionPlaneXZRotTo SetTarget(Vector3 pos,
+            public ActionPlaneXZRotTo SetTarget(Vector3 pos,
                 float rotateSpeed = -1, bool use_modify = true) {
                 Vector3 dir = pos - _locomotion.transform.position;
                 return SetTargetDeg(dir, rotateSpeed, use_modify);
@@ -259,7 +259,7 @@ namespace SYDENOR {
             public bool _use_modify = false;
 
             //方向
-            public LocomotionActions.ActionPlaneXZRotTo SetTargetDeg(Vector3 dir,
+            public ActionPlaneXZRotTo SetTargetDeg(Vector3 dir,
                 float rotateSpeed = -1, bool use_modify = true) {
                 // Atan2(x, z) measures from +Z toward +X, matching Unity's Y rotation, so dir
                 // (1,0,0) gives 90 degrees.
@@ -270,7 +270,7 @@ namespace SYDENOR {
             bool _exit;
 
             //角度
-            public LocomotionActions.ActionPlaneXZRotTo SetTargetDeg(float targetDeg,
+            public ActionPlaneXZRotTo SetTargetDeg(float targetDeg,
                 float rotateSpeed = -1, bool use_modify = true) {
                 if(_locomotion == null) {
                     return this;
@@ -365,13 +365,13 @@ namespace SYDENOR {
             private Vector3 _targetPos;
             private bool _prev_update_rotate;
 
-            public LocomotionActions.ActionPathFindNative SetRotationConf(bool autoRot, float lerpRate) {
+            public ActionPathFindNative SetRotationConf(bool autoRot, float lerpRate) {
                 _enableAutoRot = autoRot;
                 _lerpRate = lerpRate;
                 return this;
             }
 
-            public LocomotionActions.ActionPathFindNative SetSpeed(float speed, float angulaer_speed) {
+            public ActionPathFindNative SetSpeed(float speed, float angulaer_speed) {
                 _navMeshAgent.speed = speed;
                 _navMeshAgent.angularSpeed = angulaer_speed;
                 return this;
@@ -489,7 +489,7 @@ namespace SYDENOR {
             /// </summary>
             STimer _timer = new STimer(0.5f);
 
-            public LocomotionActions.ActionGravity SetGravity(float gravity, float startY = 0f) {
+            public ActionGravity SetGravity(float gravity, float startY = 0f) {
                 _gravity = gravity;
                 _veloY = startY;
                 _timer.Restart();

@@ -13,7 +13,7 @@ namespace SYDENOR {
             float _targetX;
             float _velo;
 
-            public LocomotionActions2DExt.ActionMoveXTo SetTargetAndVelo(float targetX, float velo, bool rotateFlag) {
+            public ActionMoveXTo SetTargetAndVelo(float targetX, float velo, bool rotateFlag) {
                 float X = targetX - targetTrans.position.x;
 
                 _rotateFlag = rotateFlag;
@@ -60,7 +60,7 @@ namespace SYDENOR {
             STimer _timer = new STimer();
             float _vx;
 
-            public LocomotionActions2DExt.ActionMoveDirectX SetVeloX(float vx, float time = -1) {
+            public ActionMoveDirectX SetVeloX(float vx, float time = -1) {
                 _vx = vx;
                 // A negative time pauses the timer, so the action only ends on removal.
                 if(time < 0) {
@@ -99,7 +99,7 @@ namespace SYDENOR {
             /// <summary>
             /// Same timing rule as SetVeloX: a negative time runs until removed.
             /// </summary>
-            public LocomotionActions2DExt.ActionMoveDirectZ SetVeloZ(float vz, float time = -1) {
+            public ActionMoveDirectZ SetVeloZ(float vz, float time = -1) {
                 _vz = vz;
                 if(time < 0) {
                     _timer.pause = true;
@@ -140,7 +140,7 @@ namespace SYDENOR {
             /// maxVelo of zero or less means no clamp. The first step runs at once, before the
             /// action is added, so one frame's movement is applied immediately.
             /// </summary>
-            public LocomotionActions2DExt.ActionMoveY SetArgs(float vy, float ay, float time = -1, float maxVelo = -1) {
+            public ActionMoveY SetArgs(float vy, float ay, float time = -1, float maxVelo = -1) {
                 _vy = vy;
                 _ay = ay;
                 _maxVelo = maxVelo;

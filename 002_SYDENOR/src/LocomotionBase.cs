@@ -98,7 +98,7 @@ namespace SYDENOR {
         /// An action already running is ended, so its callbacks fire, and is not queued again; it
         /// stays in the list, so the setter called next starts its new run.
         /// </summary>
-        public bool AddLocomotionAction(LocomotionBase.LocomotionAction action,
+        public bool AddLocomotionAction(LocomotionAction action,
             bool forceAdd = false) {
             if(!forceAdd) {
                 if(lockLocomotionFlag) {
@@ -129,7 +129,7 @@ namespace SYDENOR {
             }
         }
 
-        public void RemoveLocomotionAction(LocomotionBase.LocomotionAction action) {
+        public void RemoveLocomotionAction(LocomotionAction action) {
             // Only running actions are removed; for others the call is a no-op.
             if(action._inAction) {
                 action._inAction = false;

@@ -92,8 +92,8 @@ namespace SYDENOR
                 if (_maxValue == 0)
                     return 0.0f;
 
-                // Both casts are needed; integer division would give 0 for any value below max.
-                return (float)_currValue / (float)_maxValue;
+                // The cast is needed; integer division would give 0 for any value below max.
+                return (float)_currValue / _maxValue;
             }
         }
 

@@ -110,7 +110,7 @@ public class STasks
         internal bool _initFlag;
 
         //task 所在的 executor
-        public STasks.TaskExecutor _currExecutor;
+        public TaskExecutor _currExecutor;
 
         internal bool _endFlag;
 
@@ -140,7 +140,7 @@ public class STasks
         /// Clearing _initFlag makes the next update call Enter again, so adding the same task again
         /// restarts it.
         /// </summary>
-        internal void callInit(STasks.TaskExecutor executor)
+        internal void callInit(TaskExecutor executor)
         {
             _currExecutor = executor;
             _endFlag = false;

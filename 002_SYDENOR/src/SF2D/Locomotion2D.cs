@@ -16,13 +16,13 @@ namespace SF2D{
         /// One instance per action type, reused for every run. Any state kept on an action carries
         /// over unless Exit resets it.
         /// </summary>
-        Dictionary<System.Type, Locomotion2DBase.Locomotion2DAction> _actionMap = new Dictionary<System.Type, Locomotion2DBase.Locomotion2DAction>();
+        Dictionary<System.Type, Locomotion2DAction> _actionMap = new Dictionary<System.Type, Locomotion2DAction>();
         /// <summary>
         /// 如果没有创建则创建一个
         /// </summary>
-        public T GetOrCreateLocomotionAction<T>() where T : Locomotion2DBase.Locomotion2DAction
+        public T GetOrCreateLocomotionAction<T>() where T : Locomotion2DAction
         {
-            Locomotion2DBase.Locomotion2DAction act;
+            Locomotion2DAction act;
             var t = typeof(T);
             _actionMap.TryGetValue(t, out act);
             if(act == null)
@@ -37,9 +37,9 @@ namespace SF2D{
         /// <summary>
         /// 添加运动
         /// </summary>
-        public T RunLocomotionAction<T>(bool forceAdd = false) where T : Locomotion2DBase.Locomotion2DAction
+        public T RunLocomotionAction<T>(bool forceAdd = false) where T : Locomotion2DAction
         {
-            Locomotion2DBase.Locomotion2DAction act;
+            Locomotion2DAction act;
             var t = typeof(T);
             _actionMap.TryGetValue(t, out act);
             if(act == null)
@@ -55,9 +55,9 @@ namespace SF2D{
         /// <summary>
         /// 检查是否在运行
         /// </summary>
-        public bool CheckLocomotionActionRunning<T>() where T : Locomotion2DBase.Locomotion2DAction
+        public bool CheckLocomotionActionRunning<T>() where T : Locomotion2DAction
         {
-            Locomotion2DBase.Locomotion2DAction act;
+            Locomotion2DAction act;
             var t = typeof(T);
             _actionMap.TryGetValue(t, out act);
             if(act == null)
@@ -71,7 +71,7 @@ namespace SF2D{
         /// <summary>
         /// 移除运动
         /// </summary>
-        public void RemoveLocomotionAction<T>() where T : Locomotion2DBase.Locomotion2DAction
+        public void RemoveLocomotionAction<T>() where T : Locomotion2DAction
         {
             var t = typeof(T);
             this.RemoveLocomotionAction(t);
@@ -79,7 +79,7 @@ namespace SF2D{
 
         public void RemoveLocomotionAction(System.Type t)
         {
-            Locomotion2DBase.Locomotion2DAction act;
+            Locomotion2DAction act;
             _actionMap.TryGetValue(t, out act);
             if(act != null)
             {
@@ -90,7 +90,7 @@ namespace SF2D{
         /// <summary>
         /// T is added first. If T is also listed in actions, it is removed again straight away.
         /// </summary>
-        public void RunLocomotionActionWithout<T>(params System.Type[] actions) where T : Locomotion2DBase.Locomotion2DAction
+        public void RunLocomotionActionWithout<T>(params System.Type[] actions) where T : Locomotion2DAction
         {
             this.RunLocomotionAction<T>();
             for(var i = 0; i < actions.Length; ++i)

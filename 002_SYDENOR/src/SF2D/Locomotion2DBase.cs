@@ -66,7 +66,7 @@ namespace SF2D{
         /// 添加运动
         /// - forceAdd 是否忽略isLockLocomotion的状态
         /// </summary>
-        public bool AddLocomotionAction(Locomotion2DBase.Locomotion2DAction action, bool forceAdd = false)
+        public bool AddLocomotionAction(Locomotion2DAction action, bool forceAdd = false)
         {
             // A locked request neither starts nor ends the action.
             if(!forceAdd && lockLocomotionFlag)
@@ -103,7 +103,7 @@ namespace SF2D{
         /// <summary>
         /// 移除运动
         /// </summary>
-        public void RemoveLocomotionAction(Locomotion2DBase.Locomotion2DAction action)
+        public void RemoveLocomotionAction(Locomotion2DAction action)
         {
             // Does nothing for an action that is not running. Ownership is not checked here.
             if(action._inAction)
@@ -118,7 +118,7 @@ namespace SF2D{
         /// <summary>
         /// 动作是否在运行
         /// </summary>
-        public bool IsLocomotionActionRunning(Locomotion2DBase.Locomotion2DAction action)
+        public bool IsLocomotionActionRunning(Locomotion2DAction action)
         {
             // An action added to another locomotion, or never added, logs an error.
             if(action._locomotion != this)
@@ -173,7 +173,7 @@ namespace SF2D{
 
 
         //用于每帧运行指定的action
-        List<Locomotion2DBase.Locomotion2DAction> _actionList = new List<Locomotion2DBase.Locomotion2DAction>(3);
+        List<Locomotion2DAction> _actionList = new List<Locomotion2DAction>(3);
         /// <summary>
         /// 遍历所有Locomotion2DAction，执行Action，如果返回了true，则结束并移除该action
         /// </summary>
