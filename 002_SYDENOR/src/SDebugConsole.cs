@@ -71,8 +71,7 @@ namespace SYDENOR
                 }
                 handler.output = sb.ToString();
                 SLog.Print(sb.ToString());
-                // Return value 1 means a normal result.
-                return 1;
+                return (int)SDebugConsoleCmds.CmdRet.OP_SUCCEED;
                 //ret 1: 正常
             });
         }

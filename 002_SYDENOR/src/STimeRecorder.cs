@@ -21,7 +21,7 @@ namespace SYDENOR
         public float EndMS()
         {
             // 10000 ticks equal 1 ms; for example, 25000 ticks give 2.5 ms.
-            return (DateTime.Now.Ticks - _startTime) / 10000f;
+            return (DateTime.Now.Ticks - _startTime) / (float)TimeSpan.TicksPerMillisecond;
         }
     }
 }
