@@ -14,13 +14,13 @@ namespace SYDENOR {
             float _velo;
 
             public ActionMoveXTo SetTargetAndVelo(float targetX, float velo, bool rotateFlag) {
-                float X = targetX - targetTrans.position.x;
+                float dx = targetX - targetTrans.position.x;
 
                 _rotateFlag = rotateFlag;
                 _velo = Mathf.Abs(velo);
                 // When dx is zero or less it counts as moving left, so a target at the same X
                 // still faces left and negates the speed.
-                if(X > 0) {
+                if(dx > 0) {
                     if(rotateFlag) {
                         _locomotion._faceLeft = false; //面右
                     }
@@ -32,7 +32,7 @@ namespace SYDENOR {
                 }
                 // Divides by the signed velo and takes the absolute value, so a velo of zero gives
                 // a non-finite interval.
-                float time = X / velo;
+                float time = dx / velo;
                 _timer.interval = Mathf.Abs(time);
                 _timer.Restart();
                 return this;

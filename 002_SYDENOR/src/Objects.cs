@@ -96,7 +96,7 @@ namespace SYDENOR
             {
                 RecycleAll();
             }
-            PoolInterface trans = null;
+            PoolInterface item = null;
             int lastIndex = _freeList.Count - 1;
             if (lastIndex < 0)
             {
@@ -111,13 +111,13 @@ namespace SYDENOR
                     if (_option._limitFIFO)
                     {
                         //先进先出
-                        trans = _obtainList[0];
+                        item = _obtainList[0];
                         _obtainList.RemoveAt(0);
-                        _obtainList.Add(trans);
+                        _obtainList.Add(item);
 
-                        _onBackCallback?.Invoke(trans);
-                        _onObtainCallback?.Invoke(trans);
-                        return trans;
+                        _onBackCallback?.Invoke(item);
+                        _onObtainCallback?.Invoke(item);
+                        return item;
                     }
 
                     return null;
@@ -125,8 +125,8 @@ namespace SYDENOR
 
             }
 
-            trans = _handleObtain(lastIndex);
-            return trans;
+            item = _handleObtain(lastIndex);
+            return item;
         }
 
         /// <summary>
@@ -167,8 +167,8 @@ namespace SYDENOR
         {
             for (int i = _obtainList.Count - 1; i >= 0; i--)
             {
-                PoolInterface trans = _obtainList[i];
-                if (!trans.IsActiveInPool())
+                PoolInterface item = _obtainList[i];
+                if (!item.IsActiveInPool())
                 {
                     _handleBack(i);
                 }
@@ -196,15 +196,15 @@ namespace SYDENOR
             int destroyCount = 0;
             for (int i = _freeList.Count - 1; i >= 0; i--)
             {
-                PoolInterface trans = _freeList[i];
+                PoolInterface item = _freeList[i];
                 if (Count <= _option._cullKeepCount || _option._perCullCount > 0 && destroyCount >= _option._perCullCount)
                 {
                     break;
                 }
 
-                if (!trans.IsActiveInPool())
+                if (!item.IsActiveInPool())
                 {
-                    _destroy(trans);
+                    _destroy(item);
                     _freeList.RemoveAt(i);
                     destroyCount++;
                 }
@@ -272,13 +272,13 @@ namespace SYDENOR
         /// </summary>
         internal PoolInterface _handleObtain(int index)
         {
-            PoolInterface trans = _freeList[index];
+            PoolInterface item = _freeList[index];
             _freeList.RemoveAt(index);
-            _obtainList.Add(trans);
+            _obtainList.Add(item);
 
-            trans.SetActiveInPool(true);
-            _onObtainCallback?.Invoke(trans);
-            return trans;
+            item.SetActiveInPool(true);
+            _onObtainCallback?.Invoke(item);
+            return item;
         }
 
         internal void _handleBack(int index)

@@ -23,18 +23,18 @@ namespace SYDENOR
             }
             for (int i = 0; i < targetRoot.childCount; i++)
             {
-                var target1 = targetRoot.GetChild(i);
+                var child = targetRoot.GetChild(i);
                 if (recursion)
                 {
                     if (count <= 0)
                     {
                         return;
                     }
-                    CatchAllChildren(target1, ret, filterFunc, true, count - 1);
+                    CatchAllChildren(child, ret, filterFunc, true, count - 1);
                 }
-                else if (filterFunc(target1))
+                else if (filterFunc(child))
                 {
-                    ret.Add(target1);
+                    ret.Add(child);
                 }
             }
         }

@@ -72,13 +72,13 @@ namespace SYDENOR
             for (int i = 0; i < len; i++)
             {
                 var element = elements[i];
-                float randomDirIndex = random_1();
-                Vector3 tempPos = dir1 * (currLength + offset + randomDirIndex);
+                float randomStep = random_1();
+                Vector3 tempPos = dir1 * (currLength + offset + randomStep);
                 tempPos += dir2 * random_2();
 
                 element.position = startPos + tempPos;
                 // The random step is carried forward, so jitter builds up along the line.
-                currLength += _offset_1 + randomDirIndex;
+                currLength += _offset_1 + randomStep;
             }
         }
     }

@@ -21,10 +21,10 @@ namespace SYDENOR
 
             // Example: 3 source bytes plus newCount 2 gives a 5-byte result, with
             // newBytes[newStart..newStart+1] at indices 3 and 4.
-            Byte[] tStr = new Byte[srcBytes.Length + newCount];
-            Buffer.BlockCopy(srcBytes, 0, tStr, 0, srcBytes.Length);
-            Buffer.BlockCopy(newBytes, newStart, tStr, srcBytes.Length, newCount);
-            return tStr;
+            Byte[] result = new Byte[srcBytes.Length + newCount];
+            Buffer.BlockCopy(srcBytes, 0, result, 0, srcBytes.Length);
+            Buffer.BlockCopy(newBytes, newStart, result, srcBytes.Length, newCount);
+            return result;
         }
 
         public static T StringToEnum<T>(string name)

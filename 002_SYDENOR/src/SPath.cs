@@ -50,11 +50,11 @@ namespace SYDENOR
 
         public Vector3 GetOffsetPoint(int index, Vector3 standard, Vector3 offset)
         {
-            Transform tt = _points[index];
+            Transform point = _points[index];
             // Rotates offset from the standard frame into the point's facing before adding its
             // position; with standard forward, an offset to the right stays to the right of the
             // path.
-            return (Quaternion.FromToRotation(standard, tt.forward) * offset) + tt.position;
+            return (Quaternion.FromToRotation(standard, point.forward) * offset) + point.position;
         }
 
         // 設定路徑方向

@@ -71,38 +71,38 @@ namespace SYDENOR
                 var height = _capsule_collider.height - _capsule_collider.radius * 2;
                 height = Mathf.Max(height, 0);
 
-                var direction = _capsule_collider.center;
-                var direction2 = _capsule_collider.center;
+                var localEnd = _capsule_collider.center;
+                var localEnd2 = _capsule_collider.center;
 
                 // Capsule direction is 0 for X, 1 for Y and 2 for Z.
                 switch (_capsule_collider.direction)
                 {
                     case 0:
                         {
-                            direction.x = direction.x + (height / 2);
-                            direction2.x = direction2.x - (height / 2);
+                            localEnd.x = localEnd.x + (height / 2);
+                            localEnd2.x = localEnd2.x - (height / 2);
                         }
                         break;
 
                     case 1:
                         {
-                            direction.y = direction.y + (height / 2);
-                            direction2.y = direction2.y - (height / 2);
+                            localEnd.y = localEnd.y + (height / 2);
+                            localEnd2.y = localEnd2.y - (height / 2);
                         }
                         break;
 
                     case 2:
                         {
-                            direction.z = direction.z + (height / 2);
-                            direction2.z = direction2.z - (height / 2);
+                            localEnd.z = localEnd.z + (height / 2);
+                            localEnd2.z = localEnd2.z - (height / 2);
                         }
                         break;
                 }
 
                 // TransformPoint applies the full transform, but the radius below is not scaled,
                 // so a scaled capsule outline is only approximate.
-                var point = transform.TransformPoint(direction);
-                var point2 = transform.TransformPoint(direction2);
+                var point = transform.TransformPoint(localEnd);
+                var point2 = transform.TransformPoint(localEnd2);
 
                 Gizmos.DrawWireSphere(point, _capsule_collider.radius);
                 Gizmos.DrawWireSphere(point2, _capsule_collider.radius);

@@ -111,16 +111,16 @@ namespace SYDENOR
         /// <param name="type_name">Type_name.</param>
         public static Type GetTypeFromAssembly(string assembly_name,string type_name)
         {
-            Assembly ass =  Assembly.Load(assembly_name);
-            return ass.GetType(type_name);
+            Assembly assembly =  Assembly.Load(assembly_name);
+            return assembly.GetType(type_name);
         }
 
         public static Type GetUnityType(string typeName)
         {
             // Unity engine core types live in UnityEngine.CoreModule; typeName must be
             // namespace-qualified, for example "UnityEngine.Transform".
-            Assembly ass = Assembly.Load("UnityEngine.CoreModule");
-            return ass.GetType(typeName);
+            Assembly assembly = Assembly.Load("UnityEngine.CoreModule");
+            return assembly.GetType(typeName);
         }
 
         public static Type GetUnityUIType(string typeName)
@@ -137,8 +137,8 @@ namespace SYDENOR
 
         public static Type GetCustomType(string assemblyName, string typeName)
         {
-            Assembly ass = Assembly.Load(assemblyName);
-            return ass.GetType(typeName);
+            Assembly assembly = Assembly.Load(assemblyName);
+            return assembly.GetType(typeName);
         }
 
 

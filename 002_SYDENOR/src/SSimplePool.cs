@@ -78,7 +78,7 @@ namespace SYDENOR
         /// </summary>
         public T Obtain(Transform parent = null, Vector3 localPos = default)
         {
-            T trans = default;
+            T item = default;
             int lastIndex = _freeList.Count - 1;
             if (lastIndex < 0)
             {
@@ -90,13 +90,13 @@ namespace SYDENOR
                     if (_option._limitFIFO)
                     {
                         //先进先出
-                        trans = _obtainList[0];
+                        item = _obtainList[0];
                         _obtainList.RemoveAt(0);
-                        _obtainList.Add(trans);
+                        _obtainList.Add(item);
 
-                        _onBackCallback?.Invoke(trans);
-                        _onObtainCallback?.Invoke(trans);
-                        return trans;
+                        _onBackCallback?.Invoke(item);
+                        _onObtainCallback?.Invoke(item);
+                        return item;
                     }
 
                     return default;
@@ -104,19 +104,19 @@ namespace SYDENOR
 
             }
 
-            trans = _handleObtain(lastIndex);
-            return trans;
+            item = _handleObtain(lastIndex);
+            return item;
         }
 
         /// <summary>
         /// Uses Equals, so for value types or an overridden Equals the newest equal item is the one
         /// returned.
         /// </summary>
-        public void Back(T trans)
+        public void Back(T item)
         {
             for (int i = _obtainList.Count - 1; i >= 0; i--)
             {
-                if (_obtainList[i].Equals(trans))
+                if (_obtainList[i].Equals(item))
                 {
                     _handleBack(i);
                     return;
@@ -174,12 +174,12 @@ namespace SYDENOR
 
         internal T _handleObtain(int index)
         {
-            T trans = _freeList[index];
+            T item = _freeList[index];
             _freeList.RemoveAt(index);
-            _obtainList.Add(trans);
+            _obtainList.Add(item);
 
-            _onObtainCallback?.Invoke(trans);
-            return trans;
+            _onObtainCallback?.Invoke(item);
+            return item;
         }
 
         internal void _handleBack(int index)

@@ -228,9 +228,9 @@ public class STasks
         public void ClearActions()
         {
             // Exits run from last to first, each with interrupt true.
-            for (int curCount = _currTasks.Count - 1; curCount >= 0; curCount--)
+            for (int i = _currTasks.Count - 1; i >= 0; i--)
             {
-                TaskBase task = _currTasks[curCount];
+                TaskBase task = _currTasks[i];
                 task.callExit(true);
             }
             _currTasks.Clear();

@@ -50,10 +50,10 @@ namespace SYDENOR
             // one that is not loaded is skipped, so neither the plugin nor the fallback gets it.
             for (int i = 0; i < _initSceneIds.Length; ++i)
             {
-                var s = UnityEngine.SceneManagement.SceneManager.GetSceneByName(_initSceneIds[i]._sceneId);
-                if (s.isLoaded)
+                var scene = UnityEngine.SceneManagement.SceneManager.GetSceneByName(_initSceneIds[i]._sceneId);
+                if (scene.isLoaded)
                 {
-                    UnloadScenePlaying(s, _stringArgs);
+                    UnloadScenePlaying(scene, _stringArgs);
                 }
             }
         }
@@ -104,10 +104,10 @@ namespace SYDENOR
                 }
                 else
                 {
-                    var so = UnityEngine.SceneManagement.SceneManager.GetSceneByName(_initSceneIds[i]._sceneId);
-                    if (so.isLoaded)
+                    var scene = UnityEngine.SceneManagement.SceneManager.GetSceneByName(_initSceneIds[i]._sceneId);
+                    if (scene.isLoaded)
                     {
-                        UnloadScenePlaying(so, _stringArgs);
+                        UnloadScenePlaying(scene, _stringArgs);
                     }
                 }
             }

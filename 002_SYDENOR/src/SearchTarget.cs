@@ -47,16 +47,16 @@ namespace SYDENOR
             // 检查 user 列表是否过期，检查 user 是否已经包含 target 
             for (int i = arr.Count - 1; i >= 0; i--)
             {
-                var tt = arr[i];
+                var detect = arr[i];
 
-                if (!tt.checkTargetInFocus(this))
+                if (!detect.checkTargetInFocus(this))
                 {
                     arr.RemoveAt(i);
-                    SLog.Error(gameObject, "检测到未删除的 humanDetect对象 " + tt.gameObject);
+                    SLog.Error(gameObject, "检测到未删除的 humanDetect对象 " + detect.gameObject);
                     continue;
                 }
 
-                if (tt == target)
+                if (detect == target)
                 {
                     return true;
                 }

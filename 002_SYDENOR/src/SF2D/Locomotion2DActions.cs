@@ -205,15 +205,15 @@ namespace SF2D
 			{
 				_speed = speed;
 				_height = height;
-				Vector3 _start = _locomotion.targetTrans.position;
+				Vector3 start = _locomotion.targetTrans.position;
 
 				_locomotion.gravityScale = 0;//关闭重力
 
 				// Control point sits at the midpoint lifted by height, e.g. start (0,0), target
 				// (4,0), height 2 gives (2,2).
 				_info = SBezierUtils.CreateBezier2(
-					_start, 
-					(_start +  new Vector3 (target.x, target.y,0))/2 +new Vector3 (0,_height,0),
+					start, 
+					(start +  new Vector3 (target.x, target.y,0))/2 +new Vector3 (0,_height,0),
 					new Vector3 (target.x, target.y, 0)
 				);
 				return this;
