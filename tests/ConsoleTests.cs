@@ -18,7 +18,7 @@ namespace Tests
             EngineHost.Release(KeyCode.Return);
         }
 
-        [Fact] // J27
+        [Fact]
         public void ConsoleOpensOnItsKeyAndRunsTypedCommands()
         {
             var console = SDebugConsole.Instance;
@@ -42,7 +42,7 @@ namespace Tests
             Assert.False(console.consoleActiveFlag);
         }
 
-        [Fact] // issue 8.14: a console placed in the scene answers "show cmds" too
+        [Fact] // a console placed in the scene answers "show cmds" too
         public void CommandResultsUnknownCommandsAndDisabledPacks()
         {
             ((IList)typeof(SDebugConsole).GetField("_cmdsList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
@@ -80,7 +80,7 @@ namespace Tests
             Assert.Equal(SDebugConsoleCmds.CmdRet.ARGS_MATCH_FAIL, (SDebugConsoleCmds.CmdRet)pack.ParseCmd(console, "unknown"));
         }
 
-        [Fact] // J28
+        [Fact]
         public void GeometryBatchesOneLineMeshEachFrame()
         {
             var geo = SGeometry.instance;
@@ -109,11 +109,11 @@ namespace Tests
             SDebugDrawUtils.DrawSector(new SectorInfo { _dir = Vector3.forward, _range = 2, _halfRad = 0.5f });
             EngineHost.Step();
             Assert.Equal(6, mesh.vertexCount);
-            // issue 12.12: frames with fewer vertices than the last are not refused
+            // frames with fewer vertices than the last are not refused
             Assert.DoesNotContain(Logs, l => l.Contains("Mesh.vertices is too small"));
         }
 
-        [Fact] // J29
+        [Fact]
         public void GizmosOutlineEachColliderInItsColour()
         {
             var box = Box("Box", new Vector3(1, 0, 0), new Vector3(2, 2, 2));
@@ -139,12 +139,12 @@ namespace Tests
             Assert.Contains(drawn, g => g.shape == "cube");
             Assert.Contains(drawn, g => g.shape == "line" && g.a == new Vector3(1, 0.5f, 0) && g.b == new Vector3(-1, 0.5f, 0));
             Assert.Contains(drawn, g => g.shape == "wirecube" && g.a == new Vector3(5, 1, 0) && g.b == new Vector3(2, 2, 2));
-            // issue 8.7: a turned box's direction line runs along its own forward
+            // a turned box's direction line runs along its own forward
             Assert.Contains(drawn, g => g.shape == "line" && g.a == new Vector3(0, 0, -20) && g.b == new Vector3(0.5f, 0, -20));
             Assert.Equal(Color.yellow, SColor.GetColor(SColorEnum.Yellow));
         }
 
-        [Fact] // J30
+        [Fact]
         public void FreeCameraMovesAndTurnsFromKeysAndMouse()
         {
             var cam = Make<SFreeCameraController>("Camera");

@@ -32,7 +32,7 @@ namespace Tests
             return det;
         }
 
-        [Fact] // J15
+        [Fact]
         public void AttackDetectorEnteringATargetRoutesAttackAndUnderAttack()
         {
             User player = new User(), enemy = new User();
@@ -84,8 +84,8 @@ namespace Tests
             Detector.RaycastDetect(shooter, Detector.PlayerDetector, ray, 10f, ~0, 2);
             Assert.Equal(new[] { "hit Near", "hit Far" }, shooter.Calls);
 
-            // issue 8.8: each of the sector's rays reports its nearest hit first;
-            // issue 12.21: the ray towards Far stops at Near again without handling it twice
+            // each of the sector's rays reports its nearest hit first;
+            // the ray towards Far stops at Near again without handling it twice
             shooter.Calls.Clear();
             var sector = new SectorInfo { _pos = Vector3.zero, _dir = Vector3.right, _range = 10f, _halfRad = Mathf.PI / 4 };
             Detector.SectorDetect(shooter, Detector.PlayerDetector, sector, ~0, 1, true);
@@ -101,7 +101,7 @@ namespace Tests
             return det;
         }
 
-        [Fact] // J16
+        [Fact]
         public void TwoDimensionalDetectorsRouteTheSameWay()
         {
             User player = new User(), enemy = new User();
@@ -132,7 +132,7 @@ namespace Tests
             return go;
         }
 
-        [Fact] // J17
+        [Fact]
         public void FindEnemyBySphereAndBoxWithLineOfSight()
         {
             AIHelper.InitByAIConf(ScriptableObject.CreateInstance<AIConf>());
@@ -145,7 +145,7 @@ namespace Tests
             Assert.True(AIHelper.FindPlayer(user, Vector3.zero, new Vector3(2.5f, 1, 1), false));
             Assert.Equal(new[] { "Friend" }, AIHelper.GetResults().Select(t => t.name));
             Assert.False(AIHelper.FindEnemy(user, new Vector3(-5, 0, 0), Vector3.one, false));
-            // issue 8.9: a local centre turns with the user
+            // a local centre turns with the user
             user.rotation = Quaternion.Euler(0, 90, 0);
             Assert.True(AIHelper.FindEnemy(user, new Vector3(0, 0, 3), new Vector3(0.5f, 1, 0.5f), true));
             Assert.Equal(new[] { "Near" }, AIHelper.GetResults().Select(t => t.name));
@@ -166,7 +166,7 @@ namespace Tests
             AIHelper.InitByAIConf(ScriptableObject.CreateInstance<AIConf>());
         }
 
-        [Fact] // fault 2: the most directly ahead
+        [Fact] // the most directly ahead
         public void TargetSelectionClosestFarthestAheadAndSorted()
         {
             var user = new GameObject("User").transform;
@@ -188,7 +188,7 @@ namespace Tests
             Assert.Equal(1f, hits[0].point.x);
         }
 
-        [Fact] // J18
+        [Fact]
         public void SectorQueriesKeepTargetsInsideTheAngle()
         {
             var sector = new SectorInfo { _pos = Vector3.zero, _dir = Vector3.right, _range = 5f, _halfRad = Mathf.PI / 4 };
@@ -207,7 +207,7 @@ namespace Tests
             void OnHit(object[] a) { hits++; args = a; }
         }
 
-        [Fact] // J19
+        [Fact]
         public void BroadcastMessagesEachColliderInTheArea()
         {
             var a = Thing("A", new Vector3(1, 0, 0), "Enemy").AddComponent<Receiver>();
@@ -219,7 +219,7 @@ namespace Tests
             Assert.Equal(0, far.hits);
             Assert.Equal(new object[] { 7, "x" }, a.args);
 
-            // issue 8.10: the filter skips just the transforms it returns true for
+            // the filter skips just the transforms it returns true for
             GameBroadcast.BroadcastMessage(Vector3.zero, GameBroadcast.GetSphere(2f, ~0), t => t == a.transform, "OnHit");
             Assert.Equal(1, a.hits);
             Assert.Equal(2, b.hits);
@@ -285,7 +285,7 @@ namespace Tests
             e._stateChangeCallback = states.Add;
         });
 
-        [Fact] // J20
+        [Fact]
         public void SearchDetectionWalksThroughItsStates()
         {
             var states = new List<SearchDetectState>();
@@ -321,7 +321,7 @@ namespace Tests
             Assert.Same(high.transform, eyes.currTarget);
             Assert.Same(high.transform, other.currTarget);
 
-            // issue 12.19: a destroyed current target gives way to one still found
+            // a destroyed current target gives way to one still found
             Object.Destroy(high.gameObject);
             EngineHost.RunSeconds(0.3f);
             Assert.Same(low.transform, eyes.currTarget);

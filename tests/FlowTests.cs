@@ -9,7 +9,7 @@ namespace Tests
 {
     public class FlowTests : World
     {
-        [Fact] // J06
+        [Fact]
         public void ActionChainsAdvanceOneActionPerUpdate()
         {
             Make<SActionTestStartup>("Startup");
@@ -52,14 +52,14 @@ namespace Tests
             waiting.Reset();
             Assert.False(waiting.isCompleted);
 
-            // issue 12.7: cancelled after its last action finished, before the next update
+            // cancelled after its last action finished, before the next update
             var finished = SActions.CreateActions(SActions.CreateActionOnce(() => { }));
             finished.Update();
             finished.Cancel();
             Assert.True(finished.isCompleted);
         }
 
-        [Fact] // J07
+        [Fact]
         public void SequenceRunsInOrderAndParallelTogether()
         {
             var log = new List<string>();
@@ -87,7 +87,7 @@ namespace Tests
             Assert.False(seq.IsNodeActive());
         }
 
-        [Fact] // fault 5: a finished composite added again runs again
+        [Fact] // a finished composite added again runs again
         public void ReAddedSequenceRunsItsChildrenAgain()
         {
             int runs = 0;
@@ -107,7 +107,7 @@ namespace Tests
             Assert.Contains(Logs, l => l.Contains("OnReset >> step"));
         }
 
-        [Fact] // J08
+        [Fact]
         public void TaskExecutorRunsSequenceOrParallel()
         {
             var log = new List<string>();
@@ -144,7 +144,7 @@ namespace Tests
             Assert.Equal(new[] { true, true }, exits);
             Assert.Equal(0, executor.GetActioinCount());
 
-            // issue 13.35: a task that removes another while the parallel update runs
+            // a task that removes another while the parallel update runs
             var ran = new List<string>();
             STasks.TaskWarp removed = null;
             executor.AddAction(STasks.CreateTask(null, () => { executor.RemoveAction(removed); return true; }, null));
@@ -168,7 +168,7 @@ namespace Tests
 
         public class Other : SMicroAction { }
 
-        [Fact] // J09
+        [Fact]
         public void MicroActionsRunInPushOrderAndGoBackToThePool()
         {
             Step.Log.Clear();
@@ -190,7 +190,7 @@ namespace Tests
             Assert.NotNull(actions.FindAction<Other>(1));
         }
 
-        [Fact] // issue 8.4: removed actions go back to the pool
+        [Fact] // removed actions go back to the pool
         public void MicroActionsRemoveAndClear()
         {
             Step.Log.Clear();
@@ -209,11 +209,11 @@ namespace Tests
             actions.ClearActions();
             Assert.Null(actions.FindAction<Other>());
             Assert.Equal("[0] \n", actions.GetSActions());
-            // issue 12.13: the queued step that never started does not end
+            // the queued step that never started does not end
             Assert.Equal(new[] { "init " + step.GetHashCode(), "end" }, Step.Log);
         }
 
-        [Fact] // J10
+        [Fact]
         public void EventManagerCallsPlainAndKeyedListeners()
         {
             var events = SEventManager.Instance;
@@ -259,14 +259,14 @@ namespace Tests
             Assert.Equal(1, removed);
             Assert.Equal(2, late);
 
-            // issue 13.34: a listener that throws does not leave the event locked
+            // a listener that throws does not leave the event locked
             events.AddEventListener("boom", _ => throw new System.InvalidOperationException());
             Assert.Throws<System.InvalidOperationException>(() => events.TriggerEvent("boom"));
             events.AddEventListener("boom", lateOne);
             Assert.True(events.HasEventListener("boom", lateOne));
         }
 
-        [Fact] // issue 8.2
+        [Fact]
         public void ChangesQueuedDuringATriggerStayWithTheirOwnEvent()
         {
             var events = SEventManager.Instance;
@@ -283,7 +283,7 @@ namespace Tests
             Assert.False(events.HasEventListener("inner", added));
         }
 
-        [Fact] // J11
+        [Fact]
         public void SchedulersStepTasksAndRunHooks()
         {
             Scheduler.UnlockCreate(typeof(Scheduler));
@@ -311,7 +311,7 @@ namespace Tests
             Assert.Equal(new[] { "awake", "fixed", "update", "late", "fixed", "update", "late", "destroy" }, log.Skip(2));
         }
 
-        [Fact] // issue 8.3
+        [Fact]
         public void RemoveTaskEndsEveryScheduleWithItsKey()
         {
             Scheduler.UnlockCreate(typeof(Scheduler));

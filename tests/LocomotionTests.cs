@@ -22,7 +22,7 @@ namespace Tests
             return loco;
         }
 
-        [Fact] // J13, issue 8.11: arrival is reported once
+        [Fact] // arrival is reported once
         public void MoveToWalksItsDistanceAndReportsArrival()
         {
             var loco = Walker(new Vector3(0, 1, 0));
@@ -35,7 +35,7 @@ namespace Tests
             Assert.Equal(new[] { true }, arrived);
             Assert.False(loco.CheckLocomotionActionRunning<Acts.ActionMoveTo>());
 
-            // issue 13.36: a move to where it already stands arrives without moving
+            // a move to where it already stands arrives without moving
             var here = loco.transform.position;
             loco.RunLocomotionAction<Acts.ActionMoveTo>().SetTargetAndVelo(here, 3f);
             EngineHost.Run(2);
@@ -43,7 +43,7 @@ namespace Tests
             Assert.False(loco.CheckLocomotionActionRunning<Acts.ActionMoveTo>());
         }
 
-        [Fact] // fault 1: the flag routes like ActionMoveDirect
+        [Fact] // the flag routes like ActionMoveDirect
         public void MoveActionsUseTheAgentOnlyWhenTheFlagIsFalse()
         {
             var loco = Walker(Vector3.zero, controller: false, agent: true);
@@ -139,7 +139,7 @@ namespace Tests
             Near(new Vector3(0, 0.5f, 0), loco.transform.position);
             Assert.False(loco.CheckLocomotionActionRunning<Ext.MoveBezier2>());
 
-            // issue 12.23: the curve advances with the frame's deltaTime, slowed by timeScale
+            // the curve advances with the frame's deltaTime, slowed by timeScale
             Time.timeScale = 0.5f;
             loco.RunLocomotionAction<Ext.MoveBezier2>().SetBezier(new Vector2(1, 2.5f), new Vector2(0, 0.5f));
             EngineHost.RunSeconds(1.1f);
@@ -176,7 +176,7 @@ namespace Tests
             return go;
         }
 
-        [Fact] // J14
+        [Fact]
         public void GravityLandsTheBodyOnTheGround()
         {
             Ground2D(new Vector2(0, -0.5f), new Vector2(10, 1));
@@ -191,7 +191,7 @@ namespace Tests
             Assert.False(body.characterController.IsLeftEdge());
             Assert.False(body.characterController.IsLeftEdge(0.5f));
             Assert.True(body.characterController.IsRightEdge(1.5f));
-            // issue 12.24: a narrower capsule standing on the ground sees no edge
+            // a narrower capsule standing on the ground sees no edge
             body.GetComponent<CapsuleCollider2D>().size = new Vector2(1, 2);
             Assert.False(body.characterController.IsLeftEdge(0f));
         }
@@ -210,7 +210,7 @@ namespace Tests
             EngineHost.RunSeconds(0.6f);
             Assert.Equal(new Vector3(4, 0, 0), Round(body.transform.position));
             Assert.Equal(1f, body.gravityScale);
-            // issue 8.12: a jump from the ground leaves it
+            // a jump from the ground leaves it
             float peak = 0;
             Tick(() => peak = Mathf.Max(peak, body.transform.position.y));
             body.RunLocomotionAction<Locomotion2DActions.Jump>().SetTarget(new Vector2(2, 0), 2, 1);
@@ -233,16 +233,16 @@ namespace Tests
             EngineHost.RunSeconds(1.2f);
             Assert.False(body.characterController.IsCeilinged);
             Assert.Equal(0f, body.transform.position.x, 0);
-            Assert.Equal(1f, body.gravityScale); // issue 8.13
+            Assert.Equal(1f, body.gravityScale);
 
-            // issue 13.30: an upward move removed before arriving gives gravity back
+            // an upward move removed before arriving gives gravity back
             body.RunLocomotionAction<Locomotion2DActions.MoveToYDirect>().SetTarget(5f, 1f);
             Assert.Equal(0f, body.gravityScale);
             body.RemoveLocomotionAction<Locomotion2DActions.MoveToYDirect>();
             Assert.Equal(1f, body.gravityScale);
         }
 
-        [Fact] // fault 11: the platform's delta
+        [Fact] // the platform's delta
         public void PlatformDeltaAndBezierMoves()
         {
             var platform = Make<MovePlatform>("Platform", p => p.SetupLocomotion(p.transform));

@@ -37,7 +37,7 @@ namespace Tests
             });
         }
 
-        [Fact] // J01
+        [Fact]
         public void PrefabPoolMovesInstancesBetweenFreeAndObtained()
         {
             MakePool("P", ("A", new SPoolOption { _initLoadCount = 1, _perloadCount = 2 }), ("B", new SPoolOption()));
@@ -58,7 +58,7 @@ namespace Tests
             Assert.Equal(3, pool["A"].ObtainCount + pool["B"].ObtainCount);
         }
 
-        [Fact] // issue 12.6, 12.14, 13.26, 13.31
+        [Fact]
         public void ObtainPlacesInstancesSkipsDisabledEntriesAndKeepsTheFirstPoolOfAName()
         {
             var pool = MakePool("P", ("Off", null), ("A", new SPoolOption()));
@@ -116,7 +116,7 @@ namespace Tests
             Assert.Equal(1, pool.GetComponentsInChildren<Transform>(true).Length - 3);
         }
 
-        [Fact] // fault 8: _recycleWhenObtain
+        [Fact] // _recycleWhenObtain
         public void RecycleWhenObtainReturnsDeactivatedItemsFirst()
         {
             var pool = MakePool("P", ("A", new SPoolOption { _perloadCount = 1, _recycleWhenObtain = true }));
@@ -132,7 +132,7 @@ namespace Tests
             Assert.Same(item, objects.Obtain<Item>());
         }
 
-        [Fact] // J04, fault 7
+        [Fact]
         public void OptionTemplateGivesEntriesTheirOptions()
         {
             var template = ScriptableObject.CreateInstance<SPoolOptionTemplate>();
@@ -145,7 +145,7 @@ namespace Tests
             Assert.Null(pool.Obtain("A"));
         }
 
-        [Fact] // J02
+        [Fact]
         public void ObjectPoolRegistersObtainsAndBacks()
         {
             var pool = Make<SObjectPool>("Objects");
@@ -179,7 +179,7 @@ namespace Tests
             Assert.Equal(2, pool.Count<Item>());
         }
 
-        [Fact] // J03
+        [Fact]
         public void SimplePoolPreloadsAndCallsBack()
         {
             int made = 0;

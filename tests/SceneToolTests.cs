@@ -33,7 +33,7 @@ namespace Tests
             return volume;
         }
 
-        [Fact] // J21, fault 3
+        [Fact]
         public void HighestPriorityVolumeIsActiveAndEachHearsInactiveOnce()
         {
             var manager = Make<SVolumeManager>("Volumes");
@@ -52,12 +52,12 @@ namespace Tests
             player.transform.position = new Vector3(9, 0, 0);
             EngineHost.Run(3);
             Assert.Null(manager.GetCurrVolume());
-            Assert.Same(high, manager.GetPrevVolume()); // issue 8.5
+            Assert.Same(high, manager.GetPrevVolume());
             Assert.Equal(new[] { "Active", "Inactive" }, high.GetComponent<VolumeListener>().heard);
             Assert.Equal(new[] { "Active", "Inactive" }, low.GetComponent<VolumeListener>().heard);
         }
 
-        [Fact] // issue 13.33
+        [Fact]
         public void VolumeStaysWhileThePlayerIsInAnyOfItsCells()
         {
             var manager = Make<SVolumeManager>("Volumes");
@@ -75,7 +75,7 @@ namespace Tests
             Assert.Null(manager.GetCurrVolume());
         }
 
-        [Fact] // fault 12
+        [Fact]
         public void SetVisibleShowsAndHidesTheCellRenderers()
         {
             var volume = Volume("V", 1, Vector3.zero);
@@ -100,7 +100,7 @@ namespace Tests
             t._filterConds = new[] { new SCatcher.CatchCond { _type = SCatcher.CatchCondType.ByTag, _argString = "player" } };
         });
 
-        [Fact] // J22
+        [Fact]
         public void TriggerRelaysMatchingContactsUpToItsCount()
         {
             var sink = Make<Sink>("Sink");
@@ -156,7 +156,7 @@ namespace Tests
 
         static SCatcher.CatchCond Cond(SCatcher.CatchCondType type, string arg) => new SCatcher.CatchCond { _type = type, _argString = arg };
 
-        [Fact] // J23, fault 4
+        [Fact]
         public void CatcherCatchesChildrenAndBatchProcessesTheResults()
         {
             var direct = Catcher(SCatcher.CatchType.Children, false);
@@ -213,7 +213,7 @@ namespace Tests
             Assert.Equal(new[] { "enemy_b" }, roots._results.Select(t => t.name));
         }
 
-        [Fact] // J24
+        [Fact]
         public void AutoReferenceFindsANearbyObjectByNameStartOrTag()
         {
             var byName = Make<SAutoReference>("Ref", r => { r._argString = "Chest"; r._catchRadius = 2; }, Vector3.zero);
@@ -230,7 +230,7 @@ namespace Tests
             Assert.Null(byTag.GetGameObject());
         }
 
-        [Fact] // J25
+        [Fact]
         public void BindTransformFollowsItsTarget()
         {
             var target = new GameObject("Hero");
@@ -250,7 +250,7 @@ namespace Tests
             public override void OnControlStop() => stops++;
         }
 
-        [Fact] // J26
+        [Fact]
         public void ChildControlUpdatesUnderItsParentAndDestroysItselfWhenRemoved()
         {
             var parent = new GameObject("Parent").transform;

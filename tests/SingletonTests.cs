@@ -15,7 +15,7 @@ namespace Tests
             public _GeneralData<SGameData> Load(SDataList list) => createGeneralData<SGameData>(list);
         }
 
-        [Fact] // J12
+        [Fact]
         public void OneInstancePerTypeAndGameDataByAssetName()
         {
             var first = Make<Boss>("Boss");
@@ -29,7 +29,7 @@ namespace Tests
             Assert.NotNull(auto);
             Assert.Same(auto, AutoThing.Instance);
             Assert.Equal("(singleton) " + typeof(AutoThing), auto.name);
-            // issue 13.40: destroying a second component leaves the first the instance
+            // destroying a second component leaves the first the instance
             Object.Destroy(new GameObject("Extra").AddComponent<AutoThing>());
             EngineHost.Step();
             Assert.Same(auto, AutoThing.Instance);
@@ -48,7 +48,7 @@ namespace Tests
             Assert.Null(items["axe"]);
             Assert.Contains("Error: gamedata not found > axe", Logs);
 
-            // issue 13.32: collecting an extra instance leaves the singleton in place
+            // collecting an extra instance leaves the singleton in place
             var kept = Items.Instance;
             MakeExtraItems();
             System.GC.Collect();

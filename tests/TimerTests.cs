@@ -7,7 +7,7 @@ namespace Tests
 {
     public class TimerTests : World
     {
-        [Fact] // J05
+        [Fact]
         public void TimerFiresAfterItsIntervalAndScalesWithTimeScale()
         {
             var timer = new STimer(1f);
@@ -52,7 +52,7 @@ namespace Tests
             randPaused.pause = true;
             EngineHost.RunSeconds(0.3f);
             Assert.False(paused.OverTime());
-            // issue 12.15, 12.16: the paused span does not count once resumed
+            // the paused span does not count once resumed
             paused.pause = false;
             randPaused.pause = false;
             Assert.False(paused.OverTime());
@@ -80,7 +80,7 @@ namespace Tests
             cool.SetReady();
             Assert.True(cool.isReady);
 
-            // issue 13.27, 13.28: a gap too big is logged once, then timing goes on from there
+            // a gap too big is logged once, then timing goes on from there
             var late = new STimer(1f);
             var lateRand = new SRandTimer(1f, 1f);
             EngineHost.Step(10001f);
@@ -93,7 +93,7 @@ namespace Tests
             Assert.Equal(errors, Logs.Count(l => l.Contains("delta is too big")));
         }
 
-        [Fact] // issue 8.1
+        [Fact]
         public void RandomTimerFiresWithTheTimerUnderTimeScale()
         {
             Time.timeScale = 0.5f;

@@ -12,7 +12,7 @@ namespace Tests
 {
     public class UtilityTests : World
     {
-        [Fact] // J31, fault 10
+        [Fact]
         public void SceneDataLoadsTheNamedAsset()
         {
             SceneDataLoader.SetupSceneDataLoader("scene_data/", SceneDataLoader.SceneDataType.Resources, "Level");
@@ -21,7 +21,7 @@ namespace Tests
             Assert.Null(SceneDataLoader.GetSceneData<SGameData>("Level9"));
         }
 
-        [Fact] // J32
+        [Fact]
         public void FileUtilitiesCreateListReadAndWrite()
         {
             var root = Path.Combine(Path.GetTempPath(), "sfile" + Guid.NewGuid().ToString("N"));
@@ -57,7 +57,7 @@ namespace Tests
 
         public class Behaviour1 : MonoBehaviour { }
 
-        [Fact] // J33
+        [Fact]
         public void UtilitiesComputeFromTheirInput()
         {
             Assert.Equal(new byte[] { 1, 2, 3 }, SMiscUtils.Concat(new byte[] { 1 }, new byte[] { 2, 3 }));
@@ -76,7 +76,7 @@ namespace Tests
             Assert.Equal(typeof(SPool), SReflectUtils.GetCustomType("SYDENOR.SPool"));
             var pairs = SDeepCopyUtils.DeepCopy(new List<PairSF> { new PairSF { _v1 = "x", _v2 = 2 } });
             Assert.Equal("x", pairs[0]._v1);
-            // issue 8.6: copyByMark copies the marked fields alone
+            // copyByMark copies the marked fields alone
             var marks = SDeepCopyUtils.DeepCopy(new[] { a }, true);
             Assert.Equal((5, 0), (marks[0].copied, marks[0].skipped));
             Assert.Equal(0, SDeepCopyUtils.DeepCopy(new List<Marked> { a }, true)[0].skipped);
@@ -103,7 +103,7 @@ namespace Tests
             var parent = Box("Parent", new Vector3(1, 0, 0), new Vector3(2, 2, 2));
             Box("Part", new Vector3(4, 0, 0), Vector3.one).transform.SetParent(parent.transform);
             Assert.Equal(new Vector3(4.5f, 2, 2), SGameObjectUtils.GetBoundsSize(parent.transform));
-            // issue 12.25: an empty child away from the origin adds no size
+            // an empty child away from the origin adds no size
             var far = Box("Far", new Vector3(10, 0, 0), Vector3.one);
             var empty = new GameObject("Empty").transform;
             empty.position = far.transform.position;
@@ -112,7 +112,7 @@ namespace Tests
             Assert.Same(parent.transform.GetChild(0).gameObject, GOSearchUtils.FindInSceneRootNode("Parent", "Part"));
         }
 
-        [Fact] // J34
+        [Fact]
         public void CurvesBoxesAndBoundedValues()
         {
             Assert.Equal(new Vector3(1, 1, 0), SBezierUtils.Bezier2(0.5f, Vector3.zero, new Vector3(1, 2, 0), new Vector3(2, 0, 0)));
@@ -152,7 +152,7 @@ namespace Tests
             public override void OnLoadScenes(SceneLoader loader) => calls.Add("loadScenes");
         }
 
-        [Fact] // J35
+        [Fact]
         public void SceneLoaderLoadsOnAwakeAndUnloadsOnDestroy()
         {
             SceneManager.LoadScene("Old", LoadSceneMode.Additive);
@@ -172,13 +172,13 @@ namespace Tests
             var loader2 = Make<SceneLoader>("Loader2", l => { l._initSceneIds = pairs.Reverse().ToArray(); l._loadSceneWhenAwake = true; l._plugin = plugin; });
             Assert.Equal(new[] { "loadScenes", "load Level" }, plugin.calls);
             Assert.Equal(2, SceneManager.sceneCount);
-            // issue 12.18: the plugin skips "Old", which is not loaded, and still unloads "Level"
+            // the plugin skips "Old", which is not loaded, and still unloads "Level"
             Object.Destroy(loader2.gameObject);
             EngineHost.Step();
             Assert.False(SceneManager.GetSceneByName("Level").isLoaded);
         }
 
-        [Fact] // J36
+        [Fact]
         public void GeneratorLaysCopiesOnAGrid()
         {
             var src = new GameObject("Tree");
@@ -189,7 +189,7 @@ namespace Tests
             Assert.Equal(new Vector3(-1, 0, 4), gen.transform.GetChild(5).localPosition);
         }
 
-        [Fact] // J37, fault 6
+        [Fact]
         public void AnimationNamesResolveByRoleStateAndFallbacks()
         {
             var group = ScriptableObject.CreateInstance<AnimaGroup>();
@@ -213,7 +213,7 @@ namespace Tests
             Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("base_idle"));
         }
 
-        [Fact] // J38
+        [Fact]
         public void SoundEffectHidesItsObjectWhenTheClipEnds()
         {
             var sfx = Make<SFX>("Boom", s => s._audioSource = s.GetComponent<AudioSource>());
@@ -229,7 +229,7 @@ namespace Tests
             Assert.True(sfx.gameObject.activeSelf);
         }
 
-        [Fact] // J39
+        [Fact]
         public void PathPointsFaceTheNextOnAwake()
         {
             var path = Make<SPath>("Path", p =>
@@ -249,7 +249,7 @@ namespace Tests
             Assert.Equal(2, path.transform.childCount);
         }
 
-        [Fact] // J40
+        [Fact]
         public void LogMessagesCarryTheirLevelAndTag()
         {
             SLog.Debug("Net", "up");
@@ -259,7 +259,7 @@ namespace Tests
             Assert.Equal(new[] { "Log: [Net]  up", "Warning: [Net] slow", "Error: load failed 2", "Log: [Args] [0]1,[1]b," }, Logs);
         }
 
-        [Fact] // J41
+        [Fact]
         public void CollectionParentHoldsTheLiveIdList()
         {
             var parent = new GameObject("Collection").AddComponent<CollectionDefaultParent>();
