@@ -65,8 +65,7 @@ namespace SYDENOR
                 StringBuilder sb = new StringBuilder();
                 for (int i = 0; i < _cmdsList.Count; ++i)
                 {
-                    var str = outputCmds(_cmdsList[i]);
-                    sb.Append(str);
+                    sb.Append(outputCmds(_cmdsList[i]));
                     sb.Append("-------------------------\n");
                 }
                 handler.output = sb.ToString();

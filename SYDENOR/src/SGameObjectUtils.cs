@@ -6,8 +6,7 @@ namespace SYDENOR
 	{
 		public static Vector3 GetBoundsSize(Transform trans)
 		{
-			Bounds b = GetBounds (trans);
-			return b.size;
+			return GetBounds (trans).size;
 		}
 
 		/// <summary>

@@ -129,14 +129,12 @@ namespace SYDENOR
 
         public void Back(Transform trans, string prefab)
         {
-            Prefabs mgr = this[prefab];
-            mgr.Back(trans);
+            this[prefab].Back(trans);
         }
 
         public int Count(string prefab)
         {
-            Prefabs mgr = this[prefab];
-            return mgr.Count;
+            return this[prefab].Count;
         }
  
         public override string ToString()

@@ -316,8 +316,7 @@ public class STasks
             {
                 if (_executeCallback != null)
                 {
-                    bool ret = _executeCallback();
-                    if (ret)
+                    if (_executeCallback())
                         EndTask();
                 }
                 // With count -1 the count never ends the task. A count of 0 or 1 ends it after the
@@ -332,8 +331,7 @@ public class STasks
             {
                 if (_executeCallback != null)
                 {
-                    bool ret = _executeCallback();
-                    if (ret)
+                    if (_executeCallback())
                         EndTask();
                 }
                 if (_executeCount >= 0)

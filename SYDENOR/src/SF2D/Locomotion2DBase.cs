@@ -189,8 +189,7 @@ namespace SF2D{
             for(var i = _actionList.Count - 1; i >= 0; --i)
             {
                 var act = _actionList[i];
-                var finish = act.Action();
-                if(finish)
+                if(act.Action())
                 {
                     act._inAction = false;
                     act.onEnd();
