@@ -81,7 +81,7 @@ namespace SF2D{
             // The ray starts at the centre of the capsule's bottom circle, as the bottom check's
             // rays do, shifted sideways by offset, so it reaches 2 * distance below the capsule.
             // If it hits nothing within rayDis, that side counts as an edge.
-            var hitCount = Physics2D.Raycast(_rigidBody.position + _capsuleCollider.offset + Vector2.down * (_capsuleCollider.size.y * 0.5f - _capsuleCollider.size.x * 0.5f) + new Vector2(-offset, 0), Vector2.down, _contactFilter, m_HitBuffer, rayDis);
+            var hitCount = Physics2D.Raycast(CapsuleBottomCentre() + new Vector2(-offset, 0), Vector2.down, _contactFilter, m_HitBuffer, rayDis);
             if (hitCount <= 0)
             {
                 return true;
@@ -98,12 +98,20 @@ namespace SF2D{
         public bool IsRightEdge(float offset)
         {
             var rayDis = _capsuleCollider.size.x * 0.5f + _groundedRaycastDistance * 2;
-            var hitCount = Physics2D.Raycast(_rigidBody.position + _capsuleCollider.offset + Vector2.down * (_capsuleCollider.size.y * 0.5f - _capsuleCollider.size.x * 0.5f) + new Vector2(offset, 0), Vector2.down, _contactFilter, m_HitBuffer, rayDis);
+            var hitCount = Physics2D.Raycast(CapsuleBottomCentre() + new Vector2(offset, 0), Vector2.down, _contactFilter, m_HitBuffer, rayDis);
             if (hitCount <= 0)
             {
                 return true;
             }
             return false;
+        }
+
+        /// <summary>
+        /// Centre of the capsule's bottom circle, where the bottom check and the edge rays start.
+        /// </summary>
+        private Vector2 CapsuleBottomCentre()
+        {
+            return _rigidBody.position + _capsuleCollider.offset + Vector2.down * (_capsuleCollider.size.y * 0.5f - _capsuleCollider.size.x * 0.5f);
         }
 
         /// <summary>
@@ -230,7 +238,7 @@ namespace SF2D{
                     raycastDirection = Vector2.down;
                     // Centre of the end cap circle: half the height minus the radius. A size of
                     // (1, 2) gives 1 - 0.5 = 0.5 from the centre, with side rays at ±0.5.
-                    var bottomPoint = checkPos + Vector2.down * (_capsuleCollider.size.y * 0.5f - _capsuleCollider.size.x * 0.5f);
+                    var bottomPoint = CapsuleBottomCentre();
                     m_RaycastPositions[0] = bottomPoint + Vector2.left * _capsuleCollider.size.x * 0.5f;
                     m_RaycastPositions[1] = bottomPoint;
                     m_RaycastPositions[2] = bottomPoint + Vector2.right * _capsuleCollider.size.x * 0.5f;
