@@ -100,8 +100,7 @@ namespace SYDENOR
             // Integer Random.Range excludes the upper bound, so any registered entry can be
             // picked.
             int randomIndex = Random.Range(0, count);
-            var options = _prefabsMap.Values.ElementAt(randomIndex);
-            return this[options.Name].Obtain();
+            return _prefabsMap.Values.ElementAt(randomIndex).Obtain();
         }
 
         public int GetPrefabsCount()
